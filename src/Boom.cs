@@ -92,7 +92,7 @@ namespace CWSkate
                     catch { }
                     // Inside the radius, the event weight is 1.5 + power (2.5 for fuel); otherwise
                     // it is 1.0.
-                    SkateActivity.Local(SkateAct.ExplosionClose, 0, "", d < r ? 1.5f + power : 1.0f);
+                    SkateActivity.Local(SkateAct.Kaboom, 0, "", d < r ? 1.5f + power : 1.0f);
                 }
                 if (d < r)
                 {

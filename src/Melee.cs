@@ -213,7 +213,7 @@ internal static class Melee
                 SkateActivity.Local(SkateAct.SmackMonster);
             }
 
-            Progress.AddStat("smacks");
+            Progress.AddStat("smacks", 1);
 
             // Aura per monster is throttled by its view id.
             int gain = Mathf.RoundToInt(SkatePlugin.MonsterHitAura.Value * SkatePlugin.AuraMultiplier.Value);
@@ -296,7 +296,7 @@ internal static class Melee
         }
 
         Progress.Aura = 0L;
-        Progress.AddStat("humbled");
+        Progress.AddStat("humbled", 1);
         SkateHUD.Popup(Lang.T("ОПУЩЕН", "HUMBLED"), new Color(0.75f, 0.75f, 0.8f), 4f);
         SkateHUD.Popup("-" + lost.ToString("N0") + Lang.T(" АУРЫ", " AURA"),
             new Color(1f, 0.4f, 0.35f), 4f, true);

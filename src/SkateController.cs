@@ -584,7 +584,7 @@ namespace CWSkate
             string block = BlockReason();
             if (block != null)
             {
-                SkateHUD.Popup(block, new Color(1f, 0.7f, 0.5f), 2f, anim: true);
+                SkateHUD.Popup(block, new Color(1f, 0.7f, 0.5f), 2f, small: true);
                 return;
             }
             thrown = false;
@@ -726,7 +726,7 @@ namespace CWSkate
             if (block != null)
             {
                 if (player.data.inWaterAmount > WallrideMinInto)
-                    SkateHUD.Popup(block, new Color(0.5f, 0.8f, 1f), 2f, anim: true);
+                    SkateHUD.Popup(block, new Color(0.5f, 0.8f, 1f), 2f, small: true);
                 // Cleared before StopRiding, so going into water or a bed never banks the combo.
                 combo.Clear();
                 StopRiding();
@@ -1162,7 +1162,7 @@ namespace CWSkate
         /// </summary>
         private void CameraFollow(float dt)
         {
-            if (SkatePlugin.Steering.Value != SteeringType.Classic) return;
+            if (SkatePlugin.Steering.Value != SteeringMode.Keyboard) return;
             if (!SkatePlugin.CameraFollow.Value) return;
             if (Time.time - lastMouseMove < 0.6f) return;
             // Not while standing or nearly stopped on the ground.
@@ -1352,7 +1352,7 @@ namespace CWSkate
                 // with a popup.
                 if (soft && Owner<Bed>.Of(under.collider) != null)
                     SkateHUD.Popup(Lang.T("НА КРОВАТИ НЕ ПРЫГАЕМ", "NO JUMPING ON THE BED"),
-                        new Color(1f, 0.8f, 0.5f), 1.5f, anim: true);
+                        new Color(1f, 0.8f, 0.5f), 1.5f, small: true);
                 else if (!airborne && d.sinceGrounded < 0.2f)
                 {
                     // The game must have seen ground within 0.2 s; otherwise the queued ollie is
@@ -1584,7 +1584,7 @@ namespace CWSkate
             if (pts > 0)
             {
                 Progress.Aura += pts;
-                SkateHUD.Popup("+" + pts.ToString("N0") + Lang.T(" АУРЫ", " AURA"), new Color(1f, 0.85f, 0.3f), 2.4f, anim: false);
+                SkateHUD.Popup("+" + pts.ToString("N0") + Lang.T(" АУРЫ", " AURA"), new Color(1f, 0.85f, 0.3f), 2.4f, small: false);
                 Play(SkateSounds.Chime, 0.8f);
             }
         }
@@ -1616,7 +1616,7 @@ namespace CWSkate
             float turnSpeed = SkatePlugin.TurnSpeed.Value * turn * BoardUpgrades.TurnMul * RocketTurnMul(topNow) * dt;
             // Classic steering turns the heading by the keys. The other mode chases the camera
             // yaw, offset up to 30° by the keys, at 1.3x the rate.
-            if (SkatePlugin.Steering.Value == SteeringType.Classic)
+            if (SkatePlugin.Steering.Value == SteeringMode.Keyboard)
                 heading += kickturning ? 0f : rawMove.x * turnSpeed;
             else
                 heading = Mathf.MoveTowardsAngle(heading, CamYaw() + rawMove.x * 30f, turnSpeed * 1.3f);
@@ -2609,7 +2609,7 @@ namespace CWSkate
                 // The new-best popup only shows above 1000 points, though the best is still
                 // stored.
                 if (pts > 1000)
-                    SkateHUD.Popup(Lang.T("НОВОЕ ЛУЧШЕЕ КОМБО!", "NEW BEST COMBO!"), new Color(0.4f, 1f, 0.6f), 2.2f, anim: true);
+                    SkateHUD.Popup(Lang.T("НОВОЕ ЛУЧШЕЕ КОМБО!", "NEW BEST COMBO!"), new Color(0.4f, 1f, 0.6f), 2.2f, small: true);
             }
             // The rank is compared before and after, so only crossing a rank line shows RANK UP.
             if (Aura.RankIndex(after) > Aura.RankIndex(before))
@@ -2631,7 +2631,7 @@ namespace CWSkate
             // The record placing shows only for combos of two or more tricks that didn't take
             // first place.
             if (rank > 1 && combo.Count >= 2)
-                SkateHUD.Popup("#" + rank + Lang.T(" В ТВОИХ РЕКОРДАХ", " IN YOUR RECORDS"), new Color(0.6f, 0.9f, 1f), 2f, anim: true);
+                SkateHUD.Popup("#" + rank + Lang.T(" В ТВОИХ РЕКОРДАХ", " IN YOUR RECORDS"), new Color(0.6f, 0.9f, 1f), 2f, small: true);
             combo.Clear();
         }
 
@@ -2727,7 +2727,7 @@ namespace CWSkate
                         combo.Add("Monster Grind", 220f + monsterGrindTime * 320f);
                     Commit();
                     SkateHUD.Popup(Lang.T("МОНСТР СБРОСИЛ - КОМБО СОХРАНЕНО", "THROWN OFF THE MONSTER - COMBO SAVED"),
-                        new Color(1f, 0.6f, 0.9f), 2.2f, anim: true);
+                        new Color(1f, 0.6f, 0.9f), 2.2f, small: true);
                 }
             }
             // Taken before the clear, so the bail activity still reports how big the lost combo
@@ -2787,14 +2787,14 @@ namespace CWSkate
             bool snapped = BoardWear.LocalBroken;
             FlushDistance(); Progress.Save();
             if (monster)
-            { SkateHUD.Popup(reason, new Color(1f, 0.55f, 0.9f), 2.2f, anim: false); Play(SkateSounds.Bail, 0.7f); }
+            { SkateHUD.Popup(reason, new Color(1f, 0.55f, 0.9f), 2.2f, small: false); Play(SkateSounds.Bail, 0.7f); }
             else if (!free && !kept && (!external || hadCombo))
             {
                 // Being knocked off shows the bail but takes no aura.
                 int pts = knocked ? 0 : SkatePlugin.BailPenalty.Value;
                 if (pts > 0) Progress.Aura -= pts;
                 SkateHUD.Popup(pts > 0 ? Lang.T("ПАДЕНИЕ! -", "BAIL! -") + pts + Lang.T(" АУРЫ", " AURA") : Lang.T("ПАДЕНИЕ!", "BAIL!"), new Color(1f, 0.3f, 0.3f), 2.2f);
-                SkateHUD.Popup(reason, new Color(1f, 0.6f, 0.6f), 2.2f, anim: true);
+                SkateHUD.Popup(reason, new Color(1f, 0.6f, 0.6f), 2.2f, small: true);
                 Play(SkateSounds.Bail, 0.9f);
             }
 
@@ -3260,7 +3260,7 @@ namespace CWSkate
                 {
                     if (escapeTime <= 0f && SkatePlugin.ShowChaseHUD.Value)
                         SkateHUD.Popup(Lang.T("ОН ГОНИТСЯ ЗА ТОБОЙ - ГОНИ!", "IT'S CHASING YOU - RIDE!"),
-                            new Color(1f, 0.45f, 0.35f), 1.8f, anim: true);
+                            new Color(1f, 0.45f, 0.35f), 1.8f, small: true);
                     escapeTime += 0.25f;
                     escapeClosest = Mathf.Min(escapeClosest, best);
                     // Pay grows with speed, up to 1.8x, and is 1.5x inside 6 m or 1.2x inside 12
@@ -3287,10 +3287,10 @@ namespace CWSkate
                 {
                     Progress.Aura += pts;
                     SkateHUD.Popup(Lang.T("ОТОРВАЛСЯ! +", "ESCAPED! +") + pts.ToString("N0") + Lang.T(" АУРЫ", " AURA"),
-                        new Color(0.5f, 1f, 0.6f), 2.4f, anim: false);
+                        new Color(0.5f, 1f, 0.6f), 2.4f, small: false);
                 }
                 else
-                    SkateHUD.Popup(Lang.T("ОТОРВАЛСЯ!", "ESCAPED!"), new Color(0.5f, 1f, 0.6f), 2.4f, anim: false);
+                    SkateHUD.Popup(Lang.T("ОТОРВАЛСЯ!", "ESCAPED!"), new Color(0.5f, 1f, 0.6f), 2.4f, small: false);
                 Play(SkateSounds.Chime, 0.9f);
                 Progress.AddStat("escapes", 1);
                 SkateActivity.Local(SkateAct.Escape, combo.Count, "Escaped",
@@ -3584,7 +3584,7 @@ namespace CWSkate
             float mult = hippieOverMonster ? 2.4f : hippieOver ? 1.6f : 1f;
             SkateActivity.Local(SkateAct.HippieJump, combo.Count, name, mult);
             if (hippieOverMonster)
-                SkateHUD.Popup(Lang.T("НАД МОНСТРОМ!", "OVER THE MONSTER!"), new Color(1f, 0.5f, 0.9f), 2f, anim: true);
+                SkateHUD.Popup(Lang.T("НАД МОНСТРОМ!", "OVER THE MONSTER!"), new Color(1f, 0.5f, 0.9f), 2f, small: true);
             Progress.AddStat("hippies", 1, false);
         }
 
@@ -3621,7 +3621,7 @@ namespace CWSkate
             monsterGrindTime = 0f;
             Play(SkateSounds.Land, 0.8f);
             Play(SkateSounds.Hit, 0.4f);
-            SkateHUD.Popup("MONSTER GRIND!", new Color(1f, 0.5f, 0.9f), 1.6f, anim: true);
+            SkateHUD.Popup("MONSTER GRIND!", new Color(1f, 0.5f, 0.9f), 1.6f, small: true);
             SkateActivity.Local(SkateAct.MonsterGrind, combo.Count, "Monster Grind");
             combo.KeepAlive();
             return true;
@@ -3731,7 +3731,7 @@ namespace CWSkate
                 {
                     rocketPopup = Time.time;
                     SkateHUD.Popup(Lang.T("ТОПЛИВО КОНЧИЛОСЬ - КУПИ КАНИСТРУ", "OUT OF FUEL - BUY A CANISTER"),
-                        new Color(1f, 0.6f, 0.3f), 1.8f, anim: true);
+                        new Color(1f, 0.6f, 0.3f), 1.8f, small: true);
                     Play(SkateSounds.Pop, 0.4f);
                 }
             }
@@ -3827,7 +3827,7 @@ namespace CWSkate
             BoardUpgrades.Set(data, BoardUpgrades.Of(data) & ~8);
             BoardUpgrades.SetFuel(data, 0);
             Vector3 pos = board != null ? board.model.position : Hip().position;
-            SkateHUD.Popup(Lang.T("РАКЕТА ВЗОРВАЛАСЬ!", "THE ROCKET BLEW UP!"), new Color(1f, 0.45f, 0.1f), 3f, anim: false);
+            SkateHUD.Popup(Lang.T("РАКЕТА ВЗОРВАЛАСЬ!", "THE ROCKET BLEW UP!"), new Color(1f, 0.45f, 0.1f), 3f, small: false);
             Boom.Explode(pos, 1.2f);
         }
 
@@ -4091,7 +4091,7 @@ namespace CWSkate
                     SkateHUD.Popup(wantTrain
                             ? Lang.T("ПРЯМО ПЕРЕД ТОБОЙ НИКОГО", "NOBODY RIGHT IN FRONT OF YOU")
                             : Lang.T("РЯДОМ НЕКОГО СХВАТИТЬ", "NOBODY CLOSE ENOUGH TO GRAB"),
-                        new Color(1f, 0.8f, 0.5f), 1.4f, anim: true);
+                        new Color(1f, 0.8f, 0.5f), 1.4f, small: true);
                 }
                 return;
             }
@@ -4111,7 +4111,7 @@ namespace CWSkate
             skitchHand = Vector3.Dot(bestHip.rig.position - me, side) > 0f ? BodypartType.Hand_R : BodypartType.Hand_L;
             Play(SkateSounds.Whoosh, 0.5f);
             string name = SkitchTrickName(best.ai, isTrain);
-            SkateHUD.Popup(name.ToUpperInvariant() + "!", new Color(0.6f, 0.9f, 1f), 1.4f, anim: true);
+            SkateHUD.Popup(name.ToUpperInvariant() + "!", new Color(0.6f, 0.9f, 1f), 1.4f, small: true);
             SkateActivity.Local(isTrain ? SkateAct.Train : SkateAct.Skitch, combo.Count, name,
                 (best.ai ? 1.8f : 1f) * TrainChainBonus(best, isTrain));
             if (best.refs.view != null)
@@ -4140,7 +4140,7 @@ namespace CWSkate
             if (dist > 10f)
             {
                 EndSkitch(false);
-                SkateHUD.Popup(Lang.T("СОРВАЛСЯ", "LOST YOUR GRIP"), new Color(1f, 0.6f, 0.5f), 1.4f, anim: true);
+                SkateHUD.Popup(Lang.T("СОРВАЛСЯ", "LOST YOUR GRIP"), new Color(1f, 0.6f, 0.5f), 1.4f, small: true);
                 return;
             }
             combo.KeepAlive();
@@ -4597,7 +4597,7 @@ namespace CWSkate
             board.transform.SetPositionAndRotation(start, Quaternion.LookRotation(fwd, Vector3.up));
             // Toss at 4.5 m/s plus 35% of our own speed, and 1 m/s up.
             Vector3 toss = fwd * (4.5f + v.magnitude * 0.35f) + Vector3.up * 1f;
-            board.Fling(toss, 0f, keepRigidbody: true);
+            board.Fling(toss, 0f, slippery: true);
             // Rotation is frozen, so the board rolls flat instead of tumbling.
             if (board.FlyRig != null) board.FlyRig.constraints = RigidbodyConstraints.FreezeRotation;
             rollDir = fwd;

@@ -232,7 +232,7 @@ namespace CWSkate
             if (!SkateItem.FindSlot(p, out s) || !p.TryGetInventory(out inv))
             {
                 SkateHUD.Popup(Lang.T("НУЖНА ДОСКА В ИНВЕНТАРЕ", "YOU NEED A BOARD IN YOUR INVENTORY"),
-                    new Color(1f, 0.7f, 0.5f), 2f, popup: true);
+                    new Color(1f, 0.7f, 0.5f), 2f, small: true);
                 return;
             }
             var data = inv.slots[s].ItemInSlot.data;
@@ -247,19 +247,19 @@ namespace CWSkate
                 if ((flags & 8) == 0)
                 {
                     SkateHUD.Popup(Lang.T("СНАЧАЛА ПОСТАВЬ РАКЕТУ НА ДОСКУ", "PUT A ROCKET ON YOUR BOARD FIRST"),
-                        new Color(1f, 0.7f, 0.5f), 2f, popup: true);
+                        new Color(1f, 0.7f, 0.5f), 2f, small: true);
                     return;
                 }
                 // 100 is a full tank and refuelling always sets exactly 100.
                 if (BoardUpgrades.FuelOf(data) >= 100)
                 {
                     SkateHUD.Popup(Lang.T("БАК И ТАК ПОЛНЫЙ", "THE TANK IS ALREADY FULL"),
-                        new Color(1f, 0.8f, 0.5f), 1.6f, popup: true);
+                        new Color(1f, 0.8f, 0.5f), 1.6f, small: true);
                     return;
                 }
                 // The item is taken first and the tank filled only if that succeeds. A failed
                 // removal changes nothing.
-                if (!inv.TryRemoveItemFromSlot(sel, ref removed)) return;
+                if (!inv.TryRemoveItemFromSlot(sel, out removed)) return;
                 BoardUpgrades.SetFuel(data, 100);
                 SkateSounds.PlayUi(SkateSounds.Whoosh, 0.6f);
                 SkateHUD.Popup(Lang.T("РАКЕТА ЗАПРАВЛЕНА", "ROCKET REFUELED"), def.Color, 2f);
@@ -269,11 +269,11 @@ namespace CWSkate
             // swaps.
             if ((flags & flag) != 0)
             {
-                SkateHUD.Popup(Lang.T("УЖЕ СТОИТ НА ДОСКЕ", "ALREADY ON YOUR BOARD"), new Color(1f, 0.8f, 0.5f), 1.6f, popup: true);
+                SkateHUD.Popup(Lang.T("УЖЕ СТОИТ НА ДОСКЕ", "ALREADY ON YOUR BOARD"), new Color(1f, 0.8f, 0.5f), 1.6f, small: true);
                 return;
             }
             // As with fuel, the part must leave the slot before the mask is written.
-            if (!inv.TryRemoveItemFromSlot(sel, ref removed)) return;
+            if (!inv.TryRemoveItemFromSlot(sel, out removed)) return;
 
             // Both wheel bits are cleared, so at most one wheel set is ever on the board. The old
             // set is the bit that was there. If both bits were set, old would be 3, DefOf(3) would
@@ -298,7 +298,7 @@ namespace CWSkate
                 def.Color, 2.2f);
             if (oldDef != null)
                 SkateHUD.Popup(Lang.F("старые {0} выпали тебе под ноги", "the old {0} dropped at your feet", oldDef.Name.ToLowerInvariant()),
-                    new Color(1f, 1f, 1f, 0.8f), 2.2f, popup: true);
+                    new Color(1f, 1f, 1f, 0.8f), 2.2f, small: true);
             // flags has already had the wheel bits cleared, so this describes the board as it is
             // now.
             SkatePlugin.Log.LogInfo("Board part installed: " + def.NameEn + " (board now " + BoardUpgrades.Describe(flags | flag) + ")");
@@ -419,7 +419,7 @@ namespace CWSkate
                 nextHint = Time.time + 2f;
                 SkateHUD.Popup(Lang.T("Просто держи полис в инвентаре: он один раз спасёт от смерти",
                     "Just keep the policy in your inventory: it saves you from death once"),
-                    new Color(0.8f, 1f, 0.8f), 2.5f, popup: true);
+                    new Color(0.8f, 1f, 0.8f), 2.5f, small: true);
             }
         }
     }

@@ -159,7 +159,7 @@ internal static class SponsorItems
         if (p.data.selectedItemSlot == slot) p.data.selectedItemSlot = -1;
         ItemDescriptor removed = default;
         // If removal fails, nothing is spent and the death proceeds.
-        if (!inv.TryRemoveItemFromSlot(slot, ref removed)) return false;
+        if (!inv.TryRemoveItemFromSlot(slot, out removed)) return false;
 
         /// здоровье не ниже HealthAfterSave
         p.data.health = Mathf.Max(p.data.health, HealthAfterSave);
@@ -168,14 +168,14 @@ internal static class SponsorItems
         SkatePlugin.Log.LogInfo("Insurance policy used: death cancelled, invulnerable for " + InvulnerableTime + " s");
 
         SkateHUD.Popup(Lang.T("СТРАХОВКА СРАБОТАЛА!", "INSURANCE PAID OUT!"),
-                       new Color(1f, 0.85f, 0.3f), 3f, announce: false);
+                       new Color(1f, 0.85f, 0.3f), 3f, small: false);
         SkateHUD.Popup(Lang.F("Bail Insurance Co. оплатила твою смерть - ты неуязвим {0} сек", "Bail Insurance Co. covered your death - untouchable for {0} s", InvulnerableTime),
                        new Color(0.7f, 1f, 0.7f), 3f);
         SkateSounds.PlayUi(SkateSounds.Chime, 1f);
         PlayTotemFx(p);
 
         if (p.refs.view != null) NetSync.SendTotem(p);        /// у остальных игроков страховка срабатывает без Die - шлём факт явно
-        Progress.AddStat("insured");
+        Progress.AddStat("insured", 1);
 
         SkateActivity.Local(SkateAct.Insured, 0);
         return true;

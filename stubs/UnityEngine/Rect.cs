@@ -1,0 +1,23 @@
+// Stand-in for the Unity engine: screen rectangles (Rect), y down as in IMGUI.
+namespace UnityEngine
+{
+    public struct Rect
+    {
+        public float x;
+        public float y;
+        public float width;
+        public float height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+
+        /// True when the point lies inside; the right and bottom edges are excluded.
+        public bool Contains(Vector2 point) =>
+            point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
+    }
+}

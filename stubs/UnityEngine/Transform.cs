@@ -1,0 +1,164 @@
+// Stand-in for the Unity engine: the transform hierarchy with local and world poses.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        private Transform parentT;
+        private readonly List<Transform> children = new List<Transform>();
+        private Vector3 localPos;
+        private Quaternion localRot = Quaternion.identity;
+        private Vector3 localScl = Vector3.one;
+
+        internal Transform() { }
+
+        internal List<Transform> Children() => new List<Transform>(children);
+        internal string Path() => parentT == null ? name : parentT.Path() + "/" + name;
+
+        internal void CopyPose(Transform t)
+        {
+            localPos = t.localPos;
+            localRot = t.localRot;
+            localScl = t.localScl;
+        }
+
+        public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
+        public Quaternion localRotation { get { return localRot; } set { localRot = value.normalized; } }
+        public Vector3 localScale { get { return localScl; } set { localScl = value; } }
+        public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
+
+        public Vector3 position
+        {
+            get { return parentT == null ? localPos : parentT.TransformPoint(localPos); }
+            set { localPos = parentT == null ? value : parentT.InverseTransformPoint(value); }
+        }
+        public Quaternion rotation
+        {
+            get { return parentT == null ? localRot : parentT.rotation * localRot; }
+            set { localRot = (parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value).normalized; }
+        }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 lossyScale => parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl);
+
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
+        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+
+        public void SetPositionAndRotation(Vector3 pos, Quaternion rot)
+        {
+            rotation = rot;
+            position = pos;
+        }
+        public void SetLocalPositionAndRotation(Vector3 pos, Quaternion rot)
+        {
+            localPosition = pos;
+            localRotation = rot;
+        }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            var local = localPos + localRot * Vector3.Scale(localScl, p);
+            return parentT == null ? local : parentT.TransformPoint(local);
+        }
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            var inParent = parentT == null ? p : parentT.InverseTransformPoint(p);
+            return Divide(Quaternion.Inverse(localRot) * (inParent - localPos), localScl);
+        }
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
+        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
+
+        private static Vector3 Divide(Vector3 v, Vector3 s) =>
+            new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
+
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation, Space relativeTo) =>
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            var q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = localRot * q;
+            else rotation = q * rotation;
+        }
+        public void Rotate(Vector3 axis, float angle) => localRotation = localRot * Quaternion.AngleAxis(angle, axis);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            var d = worldPosition - position;
+            if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp);
+        }
+        public void LookAt(Transform target) => LookAt(target.position);
+
+        public Transform parent { get { return parentT; } set { SetParent(value, true); } }
+        public Transform root => parentT == null ? this : parentT.root;
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
+        public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
+        public void SetAsLastSibling()
+        {
+            if (parentT == null) return;
+            parentT.children.Remove(this);
+            parentT.children.Add(this);
+        }
+
+        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == this || (p != null && p.IsChildOf(this))) return;
+            if (p != null && p.destroyed) p = null;
+            Vector3 pos = position, scale = lossyScale;
+            Quaternion rot = rotation;
+            bool wasActive = gameObject.activeInHierarchy;
+            SetParentQuiet(p);
+            if (worldPositionStays)
+            {
+                rotation = rot;
+                position = pos;
+                localScl = parentT == null ? scale : Divide(scale, parentT.lossyScale);
+            }
+            EngineLoop.ActiveChanged(gameObject, wasActive);
+        }
+
+        internal void SetParentQuiet(Transform p)
+        {
+            parentT?.children.Remove(this);
+            parentT = p;
+            parentT?.children.Add(this);
+        }
+
+        public bool IsChildOf(Transform p)
+        {
+            for (var t = this; t != null; t = t.parentT)
+                if (t == p) return true;
+            return false;
+        }
+
+        public Transform Find(string n)
+        {
+            var t = this;
+            foreach (var part in n.Split('/'))
+            {
+                Transform next = null;
+                foreach (var c in t.children)
+                    if (c.name == part) { next = c; break; }
+                if (next == null) return null;
+                t = next;
+            }
+            return t;
+        }
+
+        public void DetachChildren()
+        {
+            foreach (var c in Children()) c.SetParent(null, true);
+        }
+
+        public IEnumerator GetEnumerator() => Children().GetEnumerator();
+    }
+
+    public enum Space { World, Self }
+}
