@@ -132,6 +132,7 @@ namespace Host
                 + " grounded " + p.data.isGrounded + " ragdoll " + p.Ragdoll() + " dead " + p.data.dead
                 + " health " + F(p.data.health));
             var sc = p.GetComponent(PluginType("SkateController"));
+            if (sc != null) sb.Append(" | SkateController:");
             if (sc != null)
                 foreach (var prop in sc.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
