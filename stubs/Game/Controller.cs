@@ -92,6 +92,8 @@ public class PlayerAnimationHandler : MonoBehaviour
     private void Update()
     {
         HandleAnimationTarget();
+        // A rotation override fades unless it is set again every frame.
+        player.data.rotationOvverideStr = Mathf.MoveTowards(player.data.rotationOvverideStr, 0f, Time.deltaTime * 4f);
         Pose();
     }
 

@@ -30,7 +30,7 @@ namespace Host
         public static string V(Vector3 v) => "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
 
         public void Print(string text) =>
-            Console.WriteLine("[" + Time.time.ToString("0.00", CultureInfo.InvariantCulture).PadLeft(7) + "] " + text);
+            Console.WriteLine("[" + Time.unscaledTime.ToString("0.00", CultureInfo.InvariantCulture).PadLeft(7) + "] " + text);
 
         public void Start()
         {

@@ -28,9 +28,10 @@ namespace UnityEngine
         private string objName = "";
         internal bool destroyed;
 
-        public string name { get { return objName; } set { SetName(value); } }
+        public string name { get { return GetName(); } set { SetName(value); } }
         public HideFlags hideFlags { get; set; }
 
+        internal virtual string GetName() => objName;
         internal virtual void SetName(string value) { objName = value ?? ""; }
 
         public int GetInstanceID() => id;
@@ -279,11 +280,11 @@ namespace UnityEngine
         private GameObject owner;
 
         internal void Attach(GameObject go) { owner = go; }
+        internal override string GetName() => owner != null ? owner.name : base.GetName();
         internal override void SetName(string value) { if (owner != null) owner.name = value; else base.SetName(value); }
 
         public GameObject gameObject => owner;
         public Transform transform => owner.transform;
-        public new string name { get { return owner != null ? owner.name : base.name; } set { SetName(value); } }
         public string tag { get { return owner.tag; } set { owner.tag = value; } }
         public bool CompareTag(string t) => owner.CompareTag(t);
 
