@@ -116,7 +116,7 @@ namespace CWSkate
                     GrabPose.ApplyTrainHold(player.refs.ragdoll, skitchPlayer, SkateController.YawDir(yaw + 90f), 1f);
                 else
                     GrabPose.ApplyReach(player.refs.ragdoll,
-                        skitchRight ? BodypartType.Arm_R : BodypartType.Arm_L,
+                        skitchRight ? BodypartType.Hand_R : BodypartType.Hand_L,
                         skitchTo.position + Vector3.up * 0.25f, 1f);
             }
             if (onGround)

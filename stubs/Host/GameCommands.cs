@@ -25,7 +25,7 @@ namespace Host
                 case "shop": Print(GameItemsStandIn.ShopText()); break;
                 case "pickups": Print(GameItemsStandIn.PickupsText()); break;
                 case "pickup": Check(GameItemsStandIn.SpawnPickup(string.Join(" ", a.Skip(4)), Vec(a, 1)), c); break;
-                default: throw new ArgumentException("unknown command " + c);
+                default: if (!Net(c, a)) throw new ArgumentException("unknown command " + c); break;
             }
         }
     }
