@@ -88,9 +88,15 @@ namespace Host
                     {
                         case "click": GuiStandIn.Click(a[2]); break;
                         case "slider": GuiStandIn.SetSlider(int.Parse(a[2]), N(a[3])); break;
-                        case "key": GuiStandIn.KeyDown(Key(a[2])); break;
+                        // A key press reaches both: OnGUI's KeyDown event and Input, in the same frame.
+                        case "key": GuiStandIn.KeyDown(Key(a[2])); Input.Tap(Key(a[2])); break;
                     }
                     break;
+                case "call": Call(a); break;
+                case "file": WriteFile(a); break;
+                case "board": PrintBoards(); break;
+                case "language": GameItemsStandIn.SetGameLanguage(a[1]); break;
+                case "cursor": Print("cursor: " + Cursor.lockState + (Cursor.visible ? " visible" : " hidden")); break;
                 case "box":
                 case "ramp":
                 case "wall":
