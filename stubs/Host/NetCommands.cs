@@ -111,7 +111,7 @@ namespace Host
                 }
                 bool set = v switch
                 {
-                    Enum e => Convert.ToInt32(e) != 0,
+                    Enum e => System.Convert.ToInt32(e) != 0,
                     bool b => b,
                     int i => i != 0,
                     float x => x > 0f && (f.Name.EndsWith("Timer") || f.Name.EndsWith("Dur")),
