@@ -411,7 +411,7 @@ board
 state
 ");
             Assert.Contains("screen: broken", output);
-            Assert.Contains("board CWSkate_Board: grip 96x384 (0.09, 0.09, 0.09), graphic 128x512 (1.00, 0.50, 0.15)", output);
+            Assert.Contains("board CWSkate_Board: grip 96x384 (0.13, 0.13, 0.14), graphic 128x512 (0.20, 0.30, 0.45)", output);
             Assert.DoesNotContain("[Error", output);
             Assert.Contains("Riding", HostRun.LastState(output));
         }
