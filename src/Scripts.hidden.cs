@@ -89,8 +89,8 @@ namespace CWSkate
 
         public static void ApplyNames()
         {
-            SetName(Item, Lang.T("", ItemName));
-            SetName(ProItem, Lang.T("", ProName));
+            SetName(Item, Lang.T(ItemName, ItemName));
+            SetName(ProItem, Lang.T(ProName, ProName));
             SetName(SponsorItems.Policy, Lang.T("Страховой полис", "Insurance Policy"));
             foreach (var d in SkateParts.Defs)
                 SetName(d.Item, d.Name);
@@ -211,8 +211,8 @@ namespace CWSkate
         {
             static bool Prefix(Item __instance, ref string __result)
             {
-                if (IsPro(__instance)) { __result = Lang.T("", ProName); return false; }
-                if (Is(__instance)) { __result = Lang.T("", ItemName); return false; }
+                if (IsPro(__instance)) { __result = Lang.T(ProName, ProName); return false; }
+                if (Is(__instance)) { __result = Lang.T(ItemName, ItemName); return false; }
                 if (SponsorItems.IsPolicy(__instance)) { __result = Lang.T("Страховой полис", "Insurance Policy"); return false; }
 
                 var def = SkateParts.DefOf(__instance);

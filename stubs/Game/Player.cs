@@ -14,7 +14,8 @@ public partial class Player : MonoBehaviour
     public PlayerInput input = new PlayerInput();
     public bool ai;
 
-    public bool IsLocal => refs.view == null ? this == localPlayer : refs.view.IsMine && !ai;
+    // Offline every view is mine, so only the local player is local.
+    public bool IsLocal => !ai && (refs.view == null || !PhotonNetwork.InRoom || PhotonNetwork.OfflineMode ? this == localPlayer : refs.view.IsMine);
     public bool inputLocked;
 
     public bool HasLockedInput() => inputLocked || data.dead;

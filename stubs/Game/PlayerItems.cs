@@ -130,3 +130,22 @@ public partial class Player
         best.Interact(this);
     }
 }
+
+public static partial class GameItemsStandIn
+{
+    // The local player's held item: the size of its model and of its collider in the world, and how far apart their centres are.
+    public static string HeldText()
+    {
+        var p = Player.localPlayer;
+        if (p == null || !p.TryGetInventory(out var inv) || inv.heldItem == null) return "held: nothing";
+        Bounds? model = null;
+        foreach (var r in inv.heldItem.GetComponentsInChildren<MeshRenderer>())
+            if (r.enabled) { var b = model ?? r.bounds; b.Encapsulate(r.bounds); model = b; }
+        var box = inv.heldItem.GetComponent<BoxCollider>();
+        string text = "held: " + inv.heldItem.item.GetLocalizedDisplayName();
+        if (model.HasValue) text += " model size " + Format(model.Value.size);
+        if (box != null) text += " collider size " + Format(box.bounds.size) +
+            (model.HasValue ? " centres apart " + (box.bounds.center - model.Value.center).magnitude.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) : "");
+        return text;
+    }
+}

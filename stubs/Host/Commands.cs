@@ -78,7 +78,7 @@ namespace Host
                 case "look": World.Local.data.playerLookValues = new Vector2(N(a[1]), a.Count > 2 ? N(a[2]) : 0f); break;
                 case "say": Print("-- " + string.Join(" ", a.Skip(1))); break;
                 case "screen": Print("screen now: " + string.Join(" | ", ScreenTexts())); break;
-                case "state": PrintState(); break;
+                case "state": PrintState(a.Count > 1 ? World.Find(a[1]) : null); break;
                 case "trace":
                     for (float end = Time.time + N(a[1]); Time.time < end - 0.001f;) { Wait(FrameTime); PrintState(); }
                     break;
@@ -124,11 +124,11 @@ namespace Host
             throw new ArgumentException("no config entry " + key);
         }
 
-        public void PrintState()
+        public void PrintState(Player who = null)
         {
-            var p = World.Local;
+            var p = who ?? World.Local;
             var hip = p.refs.ragdoll.GetBodypart(BodypartType.Hip).rig;
-            var sb = new StringBuilder("state: pos " + V(hip.position) + " vel " + V(hip.linearVelocity)
+            var sb = new StringBuilder("state" + (who != null ? " " + who.name : "") + ": pos " + V(hip.position) + " vel " + V(hip.linearVelocity)
                 + " grounded " + p.data.isGrounded + " ragdoll " + p.Ragdoll() + " dead " + p.data.dead
                 + " health " + F(p.data.health));
             var sc = p.GetComponent(PluginType("SkateController"));

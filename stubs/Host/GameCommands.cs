@@ -25,6 +25,25 @@ namespace Host
                 case "shop": Print(GameItemsStandIn.ShopText()); break;
                 case "pickups": Print(GameItemsStandIn.PickupsText()); break;
                 case "pickup": Check(GameItemsStandIn.SpawnPickup(string.Join(" ", a.Skip(4)), Vec(a, 1)), c); break;
+                case "held": Print(GameItemsStandIn.HeldText()); break;
+                case "monster":
+                case "player":
+                {
+                    // monster name x y z [yaw=deg] [chase=speed]: a monster (chasing the local player when given a speed);
+                    // player name x y z [yaw=deg]: another player, not networked.
+                    var p = World.BuildPlayer(a[1], Vec(a, 2), N(Opt(a, "yaw", "0")), c == "monster", 0);
+                    string chase = Opt(a, "chase");
+                    if (chase != null)
+                    {
+                        var bot = p.GetComponent<Bot>();
+                        bot.targetPlayer = World.Local;
+                        bot.chaseSpeed = N(chase);
+                    }
+                    Print(c + " " + p.name + " at " + V(Vec(a, 2)) + (chase != null ? " chasing you at " + chase + " m/s" : ""));
+                    break;
+                }
+                // damage amount [name]: the game's damage call on the local player or the named one
+                case "damage": (a.Count > 2 ? World.Find(a[2]) : World.Local).CallTakeDamage(N(a[1])); break;
                 default: throw new ArgumentException("unknown command " + c);
             }
         }

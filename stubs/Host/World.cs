@@ -73,6 +73,7 @@ namespace Host
             root.SetActive(false);
             var player = root.AddComponent<Player>();
             player.ai = ai;
+            if (ai) BotHandler.instance.bots.Add(root.AddComponent<Bot>());
             var view = root.AddComponent<PhotonView>();
             PhotonStandIn.RegisterView(view, nextView++, ownerActor);
             player.refs.view = view;
@@ -127,6 +128,9 @@ namespace Host
             root.SetActive(true);
             return player;
         }
+
+        public Player Find(string name) =>
+            PlayerHandler.instance.players.Find(p => p != null && p.name == name) ?? throw new System.ArgumentException("no player " + name);
 
         // Moves a whole body so its feet stand at the point, at rest.
         public void Teleport(Player player, Vector3 feet, float? yaw)
