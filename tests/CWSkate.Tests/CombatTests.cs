@@ -41,7 +41,7 @@ wait 0.5
 ");
             Assert.Equal(2, HostRun.Lines(output, "cwskate_whoosh").Length);
             Assert.Single(HostRun.Lines(output, "Board hit: player Ann"));
-            Assert.True(output.IndexOf("Board hit: player Ann") > output.IndexOf("HitPlayers = True"));
+            Assert.True(output.IndexOf("Board hit: player Ann") > output.IndexOf("HitPlayers = true"));
             Assert.Contains("Ann takes 1.0 damage, health 99.0", output);
         }
 
