@@ -22,7 +22,7 @@ inventory
 ");
             Assert.Contains("Items: Skateboard $400", output);
             Assert.Contains("Shop: bought Skateboard for $400 ($600 left)", output);
-            Assert.Contains("held: Skateboard model size (0.21, 0.80, 0.11) collider size (0.22, 0.80, 0.12) centres apart 0.01", output);
+            Assert.Contains("held: Skateboard model size (0.21, 0.80, 0.08) collider size (0.22, 0.80, 0.12) centres apart 0.01", output);
             Assert.Contains("1: Скейтборд [held] |", output);
             Assert.Contains("1: 滑板 [held] |", output);
         }
