@@ -123,7 +123,7 @@ namespace CWSkate
         public override void ReviewUploadContent(ContentBuffer contentBuffer)
         {
             base.ReviewUploadContent(contentBuffer);
-            if (contentBuffer == null || contentBuffer.buffer == null || State != DEAL_STATE.COMPLETED) return;
+            if (contentBuffer == null || contentBuffer.buffer == null || State == DEAL_STATE.COMPLETED) return;
             int matched = 0;
             // Every buffered frame whose event this deal counts adds one.
             foreach (ContentBuffer.BufferedContent c in contentBuffer.buffer)

@@ -1,6 +1,7 @@
 // Stand-in for the host program: scenario commands for the game's objects (items, monsters, props).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -25,6 +26,30 @@ namespace Host
                 case "shop": Print(GameItemsStandIn.ShopText()); break;
                 case "pickups": Print(GameItemsStandIn.PickupsText()); break;
                 case "pickup": Check(GameItemsStandIn.SpawnPickup(string.Join(" ", a.Skip(4)), Vec(a, 1)), c); break;
+                case "record": // record start [self=off: the holder is not filmed] | record stop
+                    if (a[1].ToLowerInvariant() == "stop") Check(GameItemsStandIn.StopRecording(), c);
+                    else
+                    {
+                        VideoCamera.FilmHolder = Opt(a, "self", "on") != "off";
+                        Check(GameItemsStandIn.StartRecording(), c);
+                    }
+                    break;
+                case "upload": GameItemsStandIn.UploadVideo(); break;
+                case "write": // write <path under the run folder> "<text>", \n for a new line
+                    File.WriteAllText(Path.Combine(runDir, a[1]), string.Join(" ", a.Skip(2)).Replace("\\n", "\n"));
+                    break;
+                case "nick": Photon.Pun.PhotonNetwork.LocalPlayer.NickName = string.Join(" ", a.Skip(1)); break;
+                case "deals": Print(GameItemsStandIn.DealsText()); break;
+                case "deal":
+                    switch (a[1].ToLowerInvariant())
+                    {
+                        case "offer": Check(GameItemsStandIn.OfferDeal(a[2], a.Count > 3 ? a[3] : null), c); break;
+                        case "complete": GameItemsStandIn.CompleteDeal(); break;
+                        case "fail": GameItemsStandIn.FailDeal(); break;
+                        default: throw new ArgumentException("deal offer|complete|fail");
+                    }
+                    break;
+                case "monster": World.Monster(a[1], Vec(a, 2), N(Opt(a, "yaw", "180")), Opt(a, "chase")); break;
                 default: throw new ArgumentException("unknown command " + c);
             }
         }

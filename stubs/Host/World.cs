@@ -128,6 +128,21 @@ namespace Host
             return player;
         }
 
+        // A monster as the game spawns one: an AI player with its bot brain, listed in the bot handler;
+        // with a chase speed it runs at the local player.
+        public Player Monster(string name, Vector3 feet, float yaw, string chase)
+        {
+            var monster = BuildPlayer(name, feet, yaw, true, 0);
+            var bot = monster.gameObject.AddComponent<Bot>();
+            BotHandler.instance.bots.Add(bot);
+            if (chase != null)
+            {
+                bot.chaseSpeed = Runner.N(chase);
+                bot.targetPlayer = Local;
+            }
+            return monster;
+        }
+
         // Moves a whole body so its feet stand at the point, at rest.
         public void Teleport(Player player, Vector3 feet, float? yaw)
         {
