@@ -1,6 +1,7 @@
 // Stand-in for the host program: scenario commands for the game's objects (items, monsters, props).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -44,6 +45,26 @@ namespace Host
                 }
                 // damage amount [name]: the game's damage call on the local player or the named one
                 case "damage": (a.Count > 2 ? World.Find(a[2]) : World.Local).CallTakeDamage(N(a[1])); break;
+                case "record": // record start [self=off: the holder is not filmed] | record stop
+                    if (a[1].ToLowerInvariant() == "stop") Check(GameItemsStandIn.StopRecording(), c);
+                    else
+                    {
+                        VideoCamera.FilmHolder = Opt(a, "self", "on") != "off";
+                        Check(GameItemsStandIn.StartRecording(), c);
+                    }
+                    break;
+                case "upload": GameItemsStandIn.UploadVideo(); break;
+                case "nick": Photon.Pun.PhotonNetwork.LocalPlayer.NickName = string.Join(" ", a.Skip(1)); break;
+                case "deals": Print(GameItemsStandIn.DealsText()); break;
+                case "deal":
+                    switch (a[1].ToLowerInvariant())
+                    {
+                        case "offer": Check(GameItemsStandIn.OfferDeal(a[2], a.Count > 3 ? a[3] : null), c); break;
+                        case "complete": GameItemsStandIn.CompleteDeal(); break;
+                        case "fail": GameItemsStandIn.FailDeal(); break;
+                        default: throw new ArgumentException("deal offer|complete|fail");
+                    }
+                    break;
                 default: if (!Net(c, a)) throw new ArgumentException("unknown command " + c); break;
             }
         }

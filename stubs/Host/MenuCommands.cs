@@ -35,7 +35,8 @@ namespace Host
         private static object Convert(string s, Type type) =>
             type.IsEnum ? Enum.Parse(type, s, true) : System.Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
 
-        // file <path in the run folder> png <w> <h> <r> <g> <b> | bytes <text>: a picture of one colour, or raw bytes.
+        // file <path in the run folder> png <w> <h> <r> <g> <b> | bytes <text>: a picture of one colour, or raw
+        // bytes (\n for a new line).
         private void WriteFile(List<string> a)
         {
             string path = Path.Combine(runDir, a[1]);
@@ -47,7 +48,7 @@ namespace Host
                 tex.SetPixels(Enumerable.Repeat(c, tex.width * tex.height).ToArray());
                 File.WriteAllBytes(path, tex.EncodeToPNG());
             }
-            else File.WriteAllText(path, string.Join(" ", a.Skip(3)));
+            else File.WriteAllText(path, string.Join(" ", a.Skip(3)).Replace("\\n", "\n"));
             Print("file put: " + a[1]);
         }
 
