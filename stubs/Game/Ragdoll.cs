@@ -67,7 +67,9 @@ public class PlayerRagdoll : MonoBehaviour
         {
             if (rig == null || rig.isKinematic) continue;
             rig.useGravity = limp;
-            if (!limp) rig.linearVelocity *= drag;
+            // Drag takes (1 - drag) of this step's velocity away, as an acceleration, so the
+            // controllers' compensation and velocities they set this step stay exact.
+            if (!limp) rig.AddForce(-rig.linearVelocity * (1f - drag) / Time.fixedDeltaTime, ForceMode.Acceleration);
         }
         if (limp) HoldTogether();
         else FollowAnim();
@@ -114,12 +116,13 @@ public class PlayerRagdoll : MonoBehaviour
     }
 
     // The balance helper: finds the ground under the hip and holds the hip at standing height above it.
+    // Standing, it reaches well below the hip; coming down, the feet must be near the ground first.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void GroundRaycast(bool a, bool b, bool c)
     {
         var d = player.data;
         var hip = Hip;
-        float reach = d.targetHeight + 0.35f;
+        float reach = d.targetHeight + (d.isGrounded ? 0.35f : 0.1f);
         RaycastHit best = default;
         bool found = false;
         foreach (var h in Physics.RaycastAll(hip.position, Vector3.down, reach, HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainDetailed) | LayerMask.GetMask("Player", "Interactable", "Item"), QueryTriggerInteraction.Ignore))

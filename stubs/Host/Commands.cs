@@ -130,7 +130,8 @@ namespace Host
             var hip = p.refs.ragdoll.GetBodypart(BodypartType.Hip).rig;
             var sb = new StringBuilder("state: pos " + V(hip.position) + " vel " + V(hip.linearVelocity)
                 + " grounded " + p.data.isGrounded + " ragdoll " + p.Ragdoll() + " dead " + p.data.dead
-                + " health " + F(p.data.health));
+                + " health " + F(p.data.health) + (p.data.isCrouching ? " crouching" : "")
+                + " look " + F(p.data.playerLookValues.x) + " cam " + V(Camera.main.transform.position));
             var sc = p.GetComponent(PluginType("SkateController"));
             if (sc != null) sb.Append(" | SkateController:");
             if (sc != null)

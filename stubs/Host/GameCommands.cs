@@ -24,6 +24,7 @@ namespace Host
                 case "inventory": Print(GameItemsStandIn.InventoryText()); break;
                 case "shop": Print(GameItemsStandIn.ShopText()); break;
                 case "pickups": Print(GameItemsStandIn.PickupsText()); break;
+                case "water": World.Local.data.inWaterAmount = N(a[1]); break;
                 case "pickup": Check(GameItemsStandIn.SpawnPickup(string.Join(" ", a.Skip(4)), Vec(a, 1)), c); break;
                 default: throw new ArgumentException("unknown command " + c);
             }
