@@ -1053,7 +1053,7 @@ namespace CWSkate
                 if (kickT >= 1f || !FeetOnDeck || manual || sliding) kickT = -1f;
             }
             // The crouch pose covers charging, grabbing, the head dip and a salto.
-            player.data.isCrouching = charging || grab != Grab.None || pushDip > 0f || salto > 0;
+            player.data.isCrouching = charging || grab != Grab.None || pushDip > 0f || salto != 0;
             SyncGrab();
 
             // Lean follows steering, reaching full at 4 m/s, and eases to zero in the air or on a
