@@ -25,6 +25,7 @@ namespace Host
                 case "inventory": Print(GameItemsStandIn.InventoryText()); break;
                 case "shop": Print(GameItemsStandIn.ShopText()); break;
                 case "pickups": Print(GameItemsStandIn.PickupsText()); break;
+                case "water": World.Local.data.inWaterAmount = N(a[1]); break;
                 case "pickup": Check(GameItemsStandIn.SpawnPickup(string.Join(" ", a.Skip(4)), Vec(a, 1)), c); break;
                 case "held": Print(GameItemsStandIn.HeldText()); break;
                 case "monster":
