@@ -345,10 +345,10 @@ wait 0.2
 screen
 ");
             var screens = HostRun.Lines(output, "screen now: ");
-            Assert.Contains("| RECORDS | this save file | AURA 137   NPC | BEST COMBOS | 1.  137 | Kickflip | STATS | Combos landed   1 |", screens[0]);
+            Assert.Contains("| RECORDS | this save file | AURA 143   NPC | BEST COMBOS | 1.  143 | Kickflip | STATS | Combos landed   1 |", screens[0]);
             Assert.Contains("| Flips   1 |", screens[0]);
             Assert.Contains("| RECORDS | all saves | AURA 0   NPC | BEST COMBOS | Nothing yet. Land some tricks! |", screens[1]);
-            Assert.Contains("Aura: 137   Best combo: 137", screens[2]);
+            Assert.Contains("Aura: 143   Best combo: 143", screens[2]);
             Assert.Contains("| RECORDS | this save file | AURA 0   NPC | BEST COMBOS | Nothing yet. Land some tricks! | STATS | Combos landed   0 |", screens[3]);
         }
 
