@@ -128,6 +128,19 @@ public static partial class GameItemsStandIn
         p.UpdateHeldItem();
     }
 
+    // Sets a field of the local player's item's data entry in a slot (the entry is added when missing).
+    public static void SetItemData(int slot, string entry, string field, string value)
+    {
+        if (!Player.localPlayer.TryGetInventory(out var inv) || inv.slots[slot].IsEmpty) throw new System.ArgumentException("slot " + slot + " is empty");
+        var data = inv.slots[slot].ItemInSlot.data;
+        var type = typeof(ItemDataEntry).Assembly.GetType(entry) ?? throw new System.ArgumentException("no entry type " + entry);
+        var e = data.m_dataEntries.Find(x => x.GetType() == type);
+        if (e == null) data.AddDataEntry(e = (ItemDataEntry)System.Activator.CreateInstance(type));
+        var f = type.GetField(field) ?? throw new System.ArgumentException("no field " + field);
+        f.SetValue(e, System.Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+        Print("Item data: " + inv.slots[slot].ItemInSlot.item.name + " " + entry + "." + field + " = " + value);
+    }
+
     // The slots as one line, e.g. "1: Skateboard [held] | 2: - | 3: - | 4: -".
     public static string InventoryText(Player p = null)
     {

@@ -42,7 +42,9 @@ public partial class Player : MonoBehaviour
     private void FixedUpdate()
     {
         float dt = Time.fixedDeltaTime;
-        data.sinceGrounded = data.isGrounded ? 0f : data.sinceGrounded + dt;
+        // Ground checks reset sinceGrounded; without one for 0.1 s the ground flag lapses.
+        data.sinceGrounded += dt;
+        if (data.sinceGrounded > 0.1f) data.isGrounded = false;
         data.sinceJump += dt;
         data.sinceTrampoline += dt;
         if (!Ragdoll() && data.sinceGrounded > PlayerRagdoll.RagdollIfFellForLongerThan)

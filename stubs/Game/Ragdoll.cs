@@ -117,6 +117,7 @@ public class PlayerRagdoll : MonoBehaviour
 
     // The balance helper: finds the ground under the hip and holds the hip at standing height above it.
     // Standing, it reaches well below the hip; coming down, the feet must be near the ground first.
+    // Other players' bodies are not ground.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void GroundRaycast(bool a, bool b, bool c)
     {
@@ -125,7 +126,7 @@ public class PlayerRagdoll : MonoBehaviour
         float reach = d.targetHeight + (d.isGrounded ? 0.35f : 0.1f);
         RaycastHit best = default;
         bool found = false;
-        foreach (var h in Physics.RaycastAll(hip.position, Vector3.down, reach, HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainDetailed) | LayerMask.GetMask("Player", "Interactable", "Item"), QueryTriggerInteraction.Ignore))
+        foreach (var h in Physics.RaycastAll(hip.position, Vector3.down, reach, HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainDetailed) | LayerMask.GetMask("Interactable", "Item"), QueryTriggerInteraction.Ignore))
         {
             if (h.collider.GetComponentInParent<Player>() == player || (found && h.distance >= best.distance)) continue;
             best = h;

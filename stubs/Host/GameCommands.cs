@@ -31,17 +31,31 @@ namespace Host
                 case "monster":
                 case "player":
                 {
-                    // monster name x y z [yaw=deg] [chase=speed]: a monster (chasing the local player when given a speed);
+                    // monster name x y z [yaw=deg] [chase=speed] [target=name]: a monster (chasing the local player, or the
+                    // named one, when given a speed);
                     // player name x y z [yaw=deg]: another player, not networked.
                     var p = World.BuildPlayer(a[1], Vec(a, 2), N(Opt(a, "yaw", "0")), c == "monster", 0);
                     string chase = Opt(a, "chase");
                     if (chase != null)
                     {
                         var bot = p.GetComponent<Bot>();
-                        bot.targetPlayer = World.Local;
+                        bot.targetPlayer = Opt(a, "target") != null ? World.Find(Opt(a, "target")) : World.Local;
                         bot.chaseSpeed = N(chase);
                     }
-                    Print(c + " " + p.name + " at " + V(Vec(a, 2)) + (chase != null ? " chasing you at " + chase + " m/s" : ""));
+                    Print(c + " " + p.name + " at " + V(Vec(a, 2)) + (chase != null ? " chasing " + (Opt(a, "target") ?? "you") + " at " + chase + " m/s" : ""));
+                    break;
+                }
+                // itemdata slot Entry field value: a field of a data entry of the item in a slot (0-based)
+                case "itemdata": GameItemsStandIn.SetItemData(int.Parse(a[1]), a[2], a[3], a[4]); break;
+                // walk name speed [yaw=deg]: another player walks along its look at that speed (0 stops)
+                case "walk":
+                {
+                    var p = World.Find(a[1]);
+                    float speed = N(a[2]);
+                    if (Opt(a, "yaw") != null) p.data.playerLookValues = new Vector2(N(Opt(a, "yaw")), 0f);
+                    p.input.movementInput = new Vector2(0f, speed > 0f ? 1f : 0f);
+                    p.input.sprintIsPressed = speed > 0f;
+                    p.refs.controller.sprintSpeed = speed;
                     break;
                 }
                 // damage amount [name]: the game's damage call on the local player or the named one
