@@ -1382,7 +1382,7 @@ namespace CWSkate
                 }
                 // The 0.12 s delay stops the takeoff step, when the game may still report
                 // grounded, from counting as a landing.
-                if ((wasGrounded && airTime > 0.12f) || (stoolDrop && v.y <= 0.5f))
+                if ((wasGrounded || (stoolDrop && v.y <= 0.5f)) && airTime > 0.12f)
                 {
                     Land();
                     // Land can end in a bail for a bad landing or a snapped board; nothing below

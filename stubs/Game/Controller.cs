@@ -19,7 +19,9 @@ public class PlayerController : MonoBehaviour
     {
         if (player.data.dead || player.Ragdoll())
         {
-            player.data.isGrounded = false;
+            // A body lying on something counts as on the ground, so the fall timer doesn't run on.
+            var hip = player.refs.ragdoll.GetBodypart(BodypartType.Hip).rig.position;
+            player.data.isGrounded = Physics.Raycast(hip, Vector3.down, 0.4f, HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainDetailed), QueryTriggerInteraction.Ignore);
             return;
         }
         Movement();

@@ -46,6 +46,45 @@ namespace Host
                 }
                 // damage amount [name]: the game's damage call on the local player or the named one
                 case "damage": (a.Count > 2 ? World.Find(a[2]) : World.Local).CallTakeDamage(N(a[1])); break;
+                // shot damage fx fy fz: a hit on the local player as the game lands one: a push on the hip and damage
+                case "shot":
+                    World.Local.RPCA_AddForceToBodyParts(new[] { (int)BodypartType.Hip }, new[] { Vec(a, 2) });
+                    World.Local.TakeDamage(N(a[1]));
+                    break;
+                // prop name x y z sx sy sz [mass=kg]: a loose box on layer Prop with a rigidbody
+                case "prop":
+                {
+                    var rb = World.Box(a[1], Vec(a, 2), Vec(a, 5), Quaternion.identity, "Prop").AddComponent<Rigidbody>();
+                    rb.mass = N(Opt(a, "mass", "10"));
+                    break;
+                }
+                // trampoline x y z: a 3 m square pad, 0.3 m thick, whose top (the bouncing surface) is at y
+                case "trampoline":
+                {
+                    var pad = World.Box("Trampoline", Vec(a, 1) - Vector3.up * 0.15f, new Vector3(3f, 0.3f, 3f), Quaternion.identity, "Default");
+                    var t = pad.AddComponent<Trampoline>();
+                    t.rig = pad.AddComponent<Rigidbody>();
+                    t.rig.isKinematic = true;
+                    t.jumpSFX = new[] { ScriptableObject.CreateInstance<SFX_Instance>() };
+                    t.jumpSFX[0].name = "trampoline_jump";
+                    t.jumpSFX_Medium = t.jumpSFX_Big = t.jumpSFX;
+                    break;
+                }
+                // blackhole x y z [force]: a black hole 4 m across with a core 0.4 of that
+                case "blackhole":
+                {
+                    var bh = new GameObject("BlackHole");
+                    bh.transform.position = Vec(a, 1);
+                    var hole = bh.AddComponent<BlackHole>();
+                    hole.scale = new GameObject("Scale").transform;
+                    hole.scale.SetParent(bh.transform, false);
+                    hole.scale.localScale = Vector3.one * 4f;
+                    hole.inner = new GameObject("Inner").transform;
+                    hole.inner.SetParent(hole.scale, false);
+                    hole.inner.localScale = Vector3.one * 0.4f;
+                    if (a.Count > 4) hole.force = N(a[4]);
+                    break;
+                }
                 case "record": // record start [self=off: the holder is not filmed] | record stop
                     if (a[1].ToLowerInvariant() == "stop") Check(GameItemsStandIn.StopRecording(), c);
                     else

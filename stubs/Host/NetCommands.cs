@@ -45,7 +45,8 @@ namespace Host
                 {
                     var found = UnityEngine.Object.FindObjectsOfType<Transform>()
                         .Where(t => t.gameObject.activeInHierarchy && t.name.StartsWith(a[1])).ToList();
-                    Print("objects " + a[1] + ": " + found.Count + (found.Count > 0 ? " " : "") + string.Join(" ", found.Select(t => t.name + V(t.position))));
+                    Print("objects " + a[1] + ": " + found.Count + (found.Count > 0 ? " " : "") + string.Join(" ", found.Select(t => t.name + V(t.position)
+                        + (t.GetComponent<ParticleSystem>() is ParticleSystem ps ? " rate " + F(ps.emission.rateOverTime.constant) : ""))));
                     break;
                 }
                 case "emote":

@@ -653,6 +653,9 @@ namespace UnityEngine
                     dist = t;
                     float core = (p1 - p2).magnitude;
                     normal = core > 1e-6f ? (p1 - p2) / core : -dir;
+                    // Two shapes with no radius (boxes) touch at a core distance too small to give
+                    // a direction: the face comes from the overlap just past the touch.
+                    if (r < 1e-4f && Penetration(s1.Moved(dir * (t + 2e-3f)), s2, out var face, out _, out _)) normal = face;
                     point = p2 + normal * s2.radius;
                     return true;
                 }
