@@ -22,6 +22,7 @@ public class PlayerController : MonoBehaviour
             // A body lying on something counts as on the ground, so the fall timer doesn't run on.
             var hip = player.refs.ragdoll.GetBodypart(BodypartType.Hip).rig.position;
             player.data.isGrounded = Physics.Raycast(hip, Vector3.down, 0.4f, HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainDetailed), QueryTriggerInteraction.Ignore);
+            if (player.data.isGrounded) player.data.sinceGrounded = 0f;
             return;
         }
         Movement();
