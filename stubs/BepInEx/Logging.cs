@@ -18,8 +18,6 @@ namespace BepInEx.Logging
         public void LogInfo(object data) { Print("Info", data); }
         public void LogWarning(object data) { Print("Warning", data); }
         public void LogError(object data) { Print("Error", data); }
-        public void LogDebug(object data) { Print("Debug", data); }
-        public void LogMessage(object data) { Print("Message", data); }
 
         private void Print(string level, object data)
         {

@@ -149,7 +149,6 @@ public static partial class GameItemsStandIn
     }
 
     // Without localization settings only the game's language setting tells the language.
-    public static void SetLocalizationLoaded(bool loaded) => LocalizationSettings.HasSettings = loaded;
 
     // The current save file's id; null or empty: no valid save.
     public static void SetSave(string saveID) => SaveSystem.CurrentSave = string.IsNullOrEmpty(saveID) ? null : new SaveSlot(saveID);

@@ -153,11 +153,6 @@ namespace Photon.Pun
             return p;
         }
 
-        public static void RemovePeer(int actor)
-        {
-            if (PhotonNetwork.Room != null && actor != PhotonNetwork.Local.ActorNumber) PhotonNetwork.Room.Players.Remove(actor);
-        }
-
         /// <summary>A peer's property update arriving: merged into that player's CustomProperties.</summary>
         public static void PeerSetProperties(int actor, Hashtable props)
         {

@@ -36,12 +36,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null || offsetSamples < 0 || offsetSamples >= samples) return false;
-            Array.Copy(samplesData, offsetSamples * channels, data, 0, Math.Min(data.Length, samplesData.Length - offsetSamples * channels));
-            return true;
-        }
     }
 
     public sealed class AudioSource : Behaviour

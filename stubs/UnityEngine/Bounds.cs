@@ -54,7 +54,6 @@ namespace UnityEngine
         }
 
         /// Grows the size by amount along each axis.
-        public void Expand(float amount) => extents += new Vector3(amount, amount, amount) * 0.5f;
 
         private void SetMinMax(Vector3 lo, Vector3 hi)
         {

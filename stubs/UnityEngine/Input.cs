@@ -29,7 +29,6 @@ namespace UnityEngine
         private static readonly List<KeyCode> taps = new List<KeyCode>();
         private static Vector2 wantedMouseDelta;
 
-        public static Vector3 mousePosition { get; set; } = new Vector3(960f, 540f, 0f);
         public static Vector2 mouseDelta { get; private set; }
 
         // Host side: the state the next frame will see. A tap is down this frame and up the next.
@@ -39,7 +38,6 @@ namespace UnityEngine
         }
         public static void Tap(KeyCode key) => taps.Add(key);
         public static void MoveMouse(Vector2 delta) => wantedMouseDelta += delta;
-        public static IEnumerable<KeyCode> KeysDown => down;
 
         internal static void BeginFrame()
         {
@@ -62,7 +60,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
     }
 
     public enum CursorLockMode { None, Locked, Confined }

@@ -15,7 +15,7 @@ namespace UnityEngine
     public class PhysicsMaterial : Object
     {
         public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
-        public PhysicsMaterialCombine frictionCombine, bounceCombine;
+        public PhysicsMaterialCombine frictionCombine;
         public PhysicsMaterial() { }
         public PhysicsMaterial(string name) { this.name = name; }
     }
@@ -72,7 +72,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public GameObject gameObject => collider != null ? collider.gameObject : null;
         public Transform transform => collider != null ? collider.transform : null;
-        public int contactCount => 1;
         public ContactPoint[] contacts => new[] { contact };
         public ContactPoint GetContact(int index) => contact;
     }
@@ -87,9 +86,7 @@ namespace UnityEngine
         public Vector3 angularVelocity { get { return angVel; } set { angVel = value; } }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float linearDamping { get { return drag; } set { drag = value; } }
         public float angularDrag { get; set; } = 0.05f;
-        public float angularDamping { get { return angularDrag; } set { angularDrag = value; } }
         public float maxAngularVelocity { get; set; } = 7f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
@@ -103,8 +100,6 @@ namespace UnityEngine
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
 
         public void AddForce(Vector3 f) => AddForce(f, ForceMode.Force);
         public void AddForce(Vector3 f, ForceMode mode)
@@ -118,7 +113,6 @@ namespace UnityEngine
                 case ForceMode.VelocityChange: vel += f; break;
             }
         }
-        public void AddForceAtPosition(Vector3 f, Vector3 pos, ForceMode mode = ForceMode.Force) => AddForce(f, mode);
         public void AddTorque(Vector3 t) => AddTorque(t, ForceMode.Force);
         public void AddTorque(Vector3 t, ForceMode mode)
         {
@@ -128,19 +122,6 @@ namespace UnityEngine
                 : mode == ForceMode.Acceleration ? Time.fixedDeltaTime : 1f;
             angVel += t * k;
         }
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
-        {
-            var d = worldCenterOfMass - explosionPosition;
-            float dist = d.magnitude;
-            if (explosionRadius > 0f && dist > explosionRadius) return;
-            float k = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
-            var dir = (d.normalized + Vector3.up * upwardsModifier).normalized;
-            AddForce(dir * explosionForce * k, mode);
-        }
-        public void Sleep() { vel = angVel = Vector3.zero; }
-        public void WakeUp() { }
-        public bool IsSleeping() => false;
-
         // One integration step: forces, gravity and drag, then the move.
         internal void Integrate(float dt)
         {
@@ -209,7 +190,6 @@ namespace UnityEngine
     {
         public Vector3 origin, direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 
     // A collider in world space: a core (point, segment or box) grown by a radius.
@@ -674,14 +654,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
         public const int AllLayers = ~0;
 
-        private static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         private static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
-
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
-        {
-            if (ignore) { ignored.Add((a, b)); ignored.Add((b, a)); }
-            else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
-        }
 
         private static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction q)
         {
@@ -745,8 +718,6 @@ namespace UnityEngine
             return found;
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Overlap(Shape.Point(position, radius), layerMask, q).ToArray();
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Fill(Overlap(Shape.Point(position, radius), layerMask, q), results);
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
@@ -764,8 +735,6 @@ namespace UnityEngine
 
         public static int CapsuleCastNonAlloc(Vector3 point1, Vector3 point2, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Fill(Cast(Shape.Segment(point1, point2, radius), direction, maxDistance, layerMask, q), results);
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Fill(Cast(Shape.Point(origin, radius), direction, maxDistance, layerMask, q), results);
         public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Fill(Cast(Shape.Box(center, halfExtents, orientation), direction, maxDistance, layerMask, q), results);
 
@@ -797,7 +766,7 @@ namespace UnityEngine
                     if (own.isTrigger || !own.enabled || own.attachedRigidbody != rb) continue;
                     foreach (var (col, shape) in statics)
                     {
-                        if (ignored.Contains((own, col)) || col.transform.IsChildOf(rb.transform)) continue;
+                        if (col.transform.IsChildOf(rb.transform)) continue;
                         if (!Geometry.Penetration(Shape.Of(own), shape, out var n, out float depth, out var point)) continue;
                         rb.transform.position += n * depth;
                         var v = rb.linearVelocity;

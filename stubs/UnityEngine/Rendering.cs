@@ -204,7 +204,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
         public int cullingMask { get; set; } = -1;
 
         // The first enabled camera tagged MainCamera.

@@ -88,7 +88,6 @@ namespace UnityEngine
         private static Texture2D white;
 
         public TextureFormat format { get; internal set; }
-        public bool isReadable => true;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)

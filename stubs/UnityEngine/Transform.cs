@@ -27,7 +27,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
         public Quaternion localRotation { get { return localRot; } set { localRot = value.normalized; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
-        public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
@@ -51,11 +50,6 @@ namespace UnityEngine
             rotation = rot;
             position = pos;
         }
-        public void SetLocalPositionAndRotation(Vector3 pos, Quaternion rot)
-        {
-            localPosition = pos;
-            localRotation = rot;
-        }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -68,9 +62,6 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRot) * (inParent - localPos), localScl);
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         private static Vector3 Divide(Vector3 v, Vector3 s) =>
             new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
@@ -96,15 +87,6 @@ namespace UnityEngine
 
         public Transform parent { get { return parentT; } set { SetParent(value, true); } }
         public Transform root => parentT == null ? this : parentT.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
-        public void SetAsLastSibling()
-        {
-            if (parentT == null) return;
-            parentT.children.Remove(this);
-            parentT.children.Add(this);
-        }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -152,10 +134,6 @@ namespace UnityEngine
             return t;
         }
 
-        public void DetachChildren()
-        {
-            foreach (var c in Children()) c.SetParent(null, true);
-        }
 
         public IEnumerator GetEnumerator() => Children().GetEnumerator();
     }
