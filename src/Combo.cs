@@ -30,10 +30,10 @@ namespace CWSkate
         public int Multiplier => System.Math.Max(1, Names.Count);
 
         /// <summary>
-        /// What the combo is worth: points times the multiplier, rounded. 100 + 250 + 200 over
-        /// three tricks gives 550 x 3 = 1650.
+        /// What the combo is worth: points times the multiplier times AuraMultiplier, rounded.
+        /// 100 + 250 + 200 over three tricks gives 550 x 3 = 1650 at AuraMultiplier 1.
         /// </summary>
-        public long Value => (long)System.Math.Round((double)Points * Multiplier);
+        public long Value => (long)System.Math.Round((double)Points * Multiplier * SkatePlugin.AuraMultiplier.Value);
 
         public void Add(string name, float points)
         {

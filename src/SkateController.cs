@@ -2131,8 +2131,9 @@ namespace CWSkate
             NetSync.SendFlip(player, flip, flipCount);
         }
 
-        // Everything done in this air goes into the combo.
-        private void ScoreAir()
+        // Everything done in this air goes into the combo. hippieScored: the hippie jump was
+        // already added for this air.
+        private void ScoreAir(bool hippieScored = false)
         {
             // A flip still turning at this point is banked as complete. Land has already bailed on
             // one that was too short.
@@ -2176,7 +2177,7 @@ namespace CWSkate
 
             // A plain Ollie or Drop is added only when nothing else scored this air, and only
             // after 0.25 s up. A Drop also needs 0.5 s.
-            if (combo.Count == before && airTime > 0.25f)
+            if (!hippieScored && combo.Count == before && airTime > 0.25f)
             {
                 if (ollieThisAir)
                     combo.Add(fakie ? "Fakie Ollie" : "Ollie", 50f);
@@ -2301,7 +2302,8 @@ namespace CWSkate
             if (!fakie)
                 bodyYaw = travel + off;
             // Hippie state must be ended before scoring, so LandHippie's trick goes in with the
-            // rest.
+            // rest, and ScoreAir adds no plain Ollie or Drop after it.
+            bool hippieLanded = hippie;
             if (hippie) LandHippie();
             // WearLanding can snap the board, which bails; the guard below then skips scoring.
             WearLanding();
@@ -2309,7 +2311,7 @@ namespace CWSkate
             // The drop-in is scored before ScoreAir. ScoreAir counts the combo from its own start,
             // so the drop-in doesn't stop the plain Ollie fallback.
             ScoreDropIn();
-            ScoreAir();
+            ScoreAir(hippieLanded);
             // A trampoline bounces instead of landing, either always or while jump is held.
             if (trampUnder != null && (SkatePlugin.TrampolineAutoBounce.Value || rawJump))
             {

@@ -135,6 +135,18 @@ namespace CWSkate.Tests
             Assert.EndsWith("aura " + aura, LastState(second).Trim());
         }
 
+        // A hippie jump on flat ground banks as one trick (no Drop beside it), and AuraMultiplier 2
+        // banks twice the combo's points.
+        [Fact]
+        public void HippieJumpBanksOneTrickTimesAuraMultiplier()
+        {
+            string output = Run("config AuraMultiplier 2\n" + OnBoard + "hold S 0.2\nwait 0.05\npress Space\nwait 4\n");
+            Assert.Contains("screen: Hippie Jump\n", output.Replace("\r", ""));
+            float points = float.Parse(Regex.Match(output, @"screen: ([0-9,]+)  x1").Groups[1].Value.Replace(",", ""));
+            long aura = long.Parse(Regex.Match(output, @"screen: \+([0-9,]+) AURA").Groups[1].Value.Replace(",", ""));
+            Assert.InRange(aura, points * 2 - 2, points * 2 + 2);
+        }
+
         // Job 28: F5 moves the camera ThirdPersonDistance behind and ThirdPersonHeight up, and back.
         [Fact]
         public void ThirdPersonMovesCameraBehindAndBack()
