@@ -14,8 +14,8 @@ public partial class Player : MonoBehaviour
     public PlayerInput input = new PlayerInput();
     public bool ai;
 
-    // Offline every view is mine, so only the local player is local.
-    public bool IsLocal => !ai && (refs.view == null || !PhotonNetwork.InRoom || PhotonNetwork.OfflineMode ? this == localPlayer : refs.view.IsMine);
+    // Only the player made for this client is local: monsters, peers and placed players never are.
+    public bool IsLocal => this == localPlayer;
     public bool inputLocked;
 
     public bool HasLockedInput() => inputLocked || data.dead;

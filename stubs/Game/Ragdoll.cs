@@ -117,7 +117,7 @@ public class PlayerRagdoll : MonoBehaviour
 
     // The balance helper: finds the ground under the hip and holds the hip at standing height above it.
     // Standing, it reaches well below the hip; coming down, the feet must be near the ground first.
-    // Other players' bodies are not ground.
+    // Other players' bodies and loose props (a rigidbody that isn't kinematic) are not ground.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void GroundRaycast(bool a, bool b, bool c)
     {
@@ -128,7 +128,8 @@ public class PlayerRagdoll : MonoBehaviour
         bool found = false;
         foreach (var h in Physics.RaycastAll(hip.position, Vector3.down, reach, HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainDetailed) | LayerMask.GetMask("Interactable", "Item"), QueryTriggerInteraction.Ignore))
         {
-            if (h.collider.GetComponentInParent<Player>() == player || (found && h.distance >= best.distance)) continue;
+            if (h.collider.GetComponentInParent<Player>() == player || (found && h.distance >= best.distance)
+                || (h.rigidbody != null && !h.rigidbody.isKinematic)) continue;
             best = h;
             found = true;
         }

@@ -34,6 +34,15 @@ namespace Host
                     Print("peer " + actor + " '" + a[2] + "' joined, view " + p.refs.view.ViewID);
                     break;
                 }
+                // peerhold <actor> <item>: the peer holds the item, as the game syncs it (into a free slot, selected)
+                case "peerhold":
+                {
+                    var p = peers[int.Parse(a[1])];
+                    p.TryGetInventory(out var inv);
+                    inv.TryAddItem(new ItemDescriptor(GameItemsStandIn.FindItem(string.Join(" ", a.Skip(2))), new ItemInstanceData(Guid.NewGuid())), out var slot);
+                    p.data.selectedItemSlot = slot.SlotID;
+                    break;
+                }
                 case "peerprop": PhotonStandIn.PeerSetProperties(int.Parse(a[1]), new Hashtable { [a[2]] = Typed(a[3]) }); break;
                 case "roomprop": PhotonStandIn.PeerSetRoomProperties(new Hashtable { [a[1]] = Typed(a[2]) }); break;
                 // peerevent <actor> <code> <typed items>: i:int b:byte l:long f:float bool:x s:text v:x,y,z q:x,y,z,w file:path

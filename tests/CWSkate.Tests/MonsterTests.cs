@@ -56,7 +56,8 @@ namespace CWSkate.Tests
         }
 
         // Job 10: F next to a monster running past tows the rider along (Monster Skitch); Y behind a
-        // walking player holds their shoulders and rides in a Skate Train.
+        // walking player holds their shoulders and rides in a Skate Train (in a room, where the
+        // placed leader still walks and reads no keys).
         [Fact]
         public void SkitchAndTrainTowTheRider()
         {
@@ -68,7 +69,7 @@ namespace CWSkate.Tests
             Assert.Contains("screen: Monster Skitch", skitch);
             Assert.Matches(@"screen: \+[0-9,]+ AURA", skitch);
 
-            string train = Run(OnBoard + "player Lead 0 0 -58.5\nwait 0.3\nwalk Lead 4\nhold Y 2\nwait 2\nstate\n"
+            string train = Run("room Lobby\n" + OnBoard + "player Lead 0 0 -58.5\nwait 0.3\nwalk Lead 4\nhold Y 2\nwait 2\nstate\n"
                 + "objects Rig_Hand_L\nobjects Rig_Shoulder_L\nwait 2.1\n");
             Assert.Contains("Training", LastState(train));
             Assert.InRange(Number(LastState(train), "Speed"), 3.8f, 4.2f);

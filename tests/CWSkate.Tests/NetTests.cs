@@ -53,6 +53,16 @@ namespace CWSkate.Tests
             Assert.DoesNotContain("bones aren't a chain", output);
         }
 
+        // A peer's swing event plays the swing of the board in their hands, and nothing without one.
+        [Fact]
+        public void PeerSwingPlaysOnlyWithTheBoardInHand()
+        {
+            string output = HostRun.Run(RoomWithBob + "wait 0.6\npeerevent 2 183 i:1002\nwait 0.1\nstate\n"
+                + "peerhold 2 Skateboard\nwait 0.1\npeerevent 2 183 i:1002\nwait 0.1\n");
+            Assert.Single(HostRun.Lines(output, "cwskate_whoosh"));
+            Assert.True(output.IndexOf("cwskate_whoosh") > output.IndexOf("state: "));
+        }
+
         // An event about a view its sender doesn't own is dropped: Carol's flip of Bob's board
         // does nothing, Bob's own does.
         [Fact]

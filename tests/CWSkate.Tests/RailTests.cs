@@ -21,7 +21,8 @@ namespace CWSkate.Tests
         // Job 5: a powerslide, an ollie onto a rail grinds a 50-50 with sparks, slowed by
         // GrindFriction, and jump pops off; a revert right after landing, manual, nose manual and
         // kickturn join the combo. An ollie over a ledge at 60° boardslides, at an angled wall it
-        // wallrides, crouched into a wall it wallplants, and a 60 kg crate is ridden on.
+        // wallrides, crouched into a wall it wallplants; an 80 kg crate is ridden on and a 4 kg
+        // carton is slid off.
         [Fact]
         public void RailsWallsAndGroundTricks()
         {
@@ -49,9 +50,11 @@ namespace CWSkate.Tests
             Assert.Contains("Wallriding", LastState(wall));
             Assert.Contains("screen: Ollie + Wallride", wall);
             Assert.Contains("screen: Wallplant", Run("wall 0 1.5 5.8 6 3 0.3\n" + Go + Ollie + "hold LeftControl 0.6\nwait 0.6\n"));
-            string crate = Run("prop Crate 0 0.25 6.8 1.5 0.5 6 mass=60\n" + Go + Ollie + "wait 1\nstate\n");
-            Assert.InRange(Pos(LastState(crate))[1], 1.5f, 1.8f);   // hips above the 0.5 m top
+            string crate = Run("prop Crate 0 0.225 6.8 1.6 0.45 5 mass=80\n" + Go + Ollie + "wait 1.1\nstate\n");
+            Assert.InRange(Pos(LastState(crate))[1], 1.3f, 1.5f);   // hips above the 0.45 m top
             Assert.Contains("Riding", LastState(crate));
+            string carton = Run("prop Carton 0 0.225 6.8 1.6 0.45 5 mass=4\n" + Go + Ollie + "wait 1.1\nstate\n");
+            Assert.InRange(Pos(LastState(carton))[1], 1f, 1.2f);    // slid off onto the floor
         }
 
         // Job 27: an ollie on the trampoline pops Boost (1.8) times higher and AutoBounce bounces
