@@ -49,13 +49,16 @@ namespace Host
                 case "peerevent": PhotonStandIn.PeerRaiseEvent(int.Parse(a[1]), byte.Parse(a[2]), a.Skip(3).Select(Typed).ToArray()); break;
                 case "save": GameItemsStandIn.SetSave(a.Count > 1 ? a[1] : null); break;
                 case "remote": Print(RemoteText(peers[int.Parse(a[1])])); break;
-                // objects <name prefix>: the active objects whose name starts so
+                // objects <name prefix>: the active objects whose name starts so (a particle system's rate, a trail
+                // that emits, a renderer that is hidden)
                 case "objects":
                 {
                     var found = UnityEngine.Object.FindObjectsOfType<Transform>()
                         .Where(t => t.gameObject.activeInHierarchy && t.name.StartsWith(a[1])).ToList();
                     Print("objects " + a[1] + ": " + found.Count + (found.Count > 0 ? " " : "") + string.Join(" ", found.Select(t => t.name + V(t.position)
-                        + (t.GetComponent<ParticleSystem>() is ParticleSystem ps ? " rate " + F(ps.emission.rateOverTime.constant) : ""))));
+                        + (t.GetComponent<ParticleSystem>() is ParticleSystem ps ? " rate " + F(ps.emission.rateOverTime.constant) : "")
+                        + (t.GetComponent<TrailRenderer>() is TrailRenderer tr && tr.emitting ? " emitting" : "")
+                        + (t.GetComponent<Renderer>() is Renderer r && !r.enabled ? " hidden" : ""))));
                     break;
                 }
                 case "emote":

@@ -47,14 +47,14 @@ namespace CWSkate.Tests
             Assert.Contains("health 100.00", LastState(off));
         }
 
-        // Job 13: a bail wears the board from 55% past both warnings to under 20%; with
-        // PickUpAfterBail off the board comes back under the rider; a hard landing then snaps it
-        // into two halves that leave the inventory, counted in boards_broken.
+        // Job 13: a bail wears the board to about half; with PickUpAfterBail off the board comes
+        // back under the rider, and a second bail wears it past both warnings to under 20%; a hard
+        // landing then snaps it into two halves that leave the inventory, counted in boards_broken.
         [Fact]
         public void WearFromBailAndHardLandingSnapsTheBoard()
         {
             string output = Run("config WearRate 5\nconfig PickUpAfterBail false\nconfig BailTime 1\nconfig GetUpCooldown 0\n"
-                + "config MaxLandingSpeed 10\n" + Kerb + "call DevTools.SetWear 0.55\nwait 2.2\nscreen\ninventory\n"
+                + "config MaxLandingSpeed 10\nbox 0 0.1 9 4 0.2 0.3\n" + Kerb + "wait 2.2\nhold W 2\nwait 3\nscreen\ninventory\n"
                 + "hold Space 0.5\nwait 1.4\nobjects CWSkate_BrokenHalf\ninventory\ncall Progress.Stat boards_broken\n");
             Assert.Contains("screen: YOUR BOARD IS CRACKING", output);
             Assert.Contains("screen: THE BOARD IS ABOUT TO SNAP!", output);
@@ -67,16 +67,18 @@ namespace CWSkate.Tests
             Assert.Contains("call Progress.Stat = 1", output);
         }
 
-        // UnbreakableBoard (with DevTools) keeps a 5% board whole through a bail.
+        // UnbreakableBoard (with DevTools) keeps a board made nearly broken in the Dev tab whole
+        // through a bail.
         [Fact]
         public void UnbreakableBoardDoesNotSnap()
         {
-            string output = Run("config DevTools true\nconfig UnbreakableBoard true\nconfig PickUpAfterBail false\n" + Kerb
-                + "call DevTools.SetWear 0.05\nwait 0.6\ninventory\nobjects CWSkate_BrokenHalf\ncall BoardWear.Local\n");
+            string output = Run("config DevTools true\nconfig UnbreakableBoard true\nconfig WearRate 5\nconfig PickUpAfterBail false\n"
+                + Kerb + "press F8\nwait 0.1\ngui click Dev\nwait 0.1\ngui click \"Nearly broken (10%)\"\nwait 0.1\npress F8\n"
+                + "wait 0.6\ninventory\nobjects CWSkate_BrokenHalf\ncall BoardWear.Local\n");
             Assert.Contains("Bail:", output);
             Assert.Contains("1: Skateboard |", output);
             Assert.Contains("objects CWSkate_BrokenHalf: 0", output);
-            Assert.Contains("call BoardWear.Local = 0.05", output);
+            Assert.Contains("call BoardWear.Local = 0.1", output);
         }
     }
 }

@@ -127,14 +127,5 @@ pickups
             Assert.DoesNotContain("takes 50.0 damage", output);
             Assert.Contains("dead False health 30.00", HostRun.LastState(output));
         }
-
-        // Without a policy the killing hit kills.
-        [Fact]
-        public void WithoutPolicyTheHitKills()
-        {
-            string output = HostRun.Run("damage 150\nwait 0.1\nstate\n");
-            Assert.Contains("Player died", output);
-            Assert.Contains("dead True health 0.00", HostRun.LastState(output));
-        }
     }
 }

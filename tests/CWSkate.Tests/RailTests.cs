@@ -57,6 +57,25 @@ namespace CWSkate.Tests
             Assert.InRange(Pos(LastState(carton))[1], 1f, 1.2f);    // slid off onto the floor
         }
 
+        // Job 29: procedural sounds for push, roll, pop, land, grind, bail and boom; the wheel
+        // trails emit while rolling, sparks fly on the rail and the aura halo, hidden at first,
+        // shows at the rider once a trick is under way.
+        [Fact]
+        public void SoundsAndEffectsFollowTheRide()
+        {
+            string output = Run("rail 0 6.2 0.4 4.8 0\nconfig TripSpeed 1.5\nbox 0 0.1 14 4 0.2 0.3\n" + Go
+                + "objects CWSkate_WheelTrail\nobjects CWSkate_AuraHalo\n" + Ollie + "wait 0.75\nobjects CWSkate_GrindSparkEmitter\n"
+                + "objects CWSkate_AuraHalo\nwait 0.4\npress Space\nwait 1.5\npickup 3 50 20 Rocket Fuel\nwait 4\n");
+            foreach (var sound in new[] { "push", "roll audible", "pop", "land", "grind audible", "bail", "boom" })
+                Assert.Contains("cwskate_" + sound, output);
+            Assert.Equal(4, Regex.Matches(Lines(output, "objects CWSkate_WheelTrail")[0], "emitting").Count);
+            Assert.True(Number(Lines(output, "objects CWSkate_GrindSparkEmitter")[0], "rate") > 20f);
+            var halo = Lines(output, "objects CWSkate_AuraHalo");
+            Assert.EndsWith("(0.00, 0.00, 0.00) hidden", halo[0].Trim());
+            Assert.Contains("CWSkate_AuraHalo(0.00, 1.7", halo[1]);   // at the rider's torso
+            Assert.DoesNotContain("hidden", halo[1]);
+        }
+
         // Job 27: an ollie on the trampoline pops Boost (1.8) times higher and AutoBounce bounces
         // on landing; a shot in the air knocks the rider off. A black hole pulls the rider and past
         // PullOffStrength pulls them off.

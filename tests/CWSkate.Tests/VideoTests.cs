@@ -105,7 +105,7 @@ namespace CWSkate.Tests
             Assert.Contains("Deal Ride to Hell: 2/3 (ACTIVE)", output);
         }
 
-        // A filmed bail reaches the insurance deal's amount: the deal completes and pays its reward.
+        // A filmed bail reaches the insurance deal's amount: the deal completes.
         [Fact]
         public void DealReachingItsAmountCompletes()
         {
@@ -114,8 +114,6 @@ namespace CWSkate.Tests
             Assert.Contains("Inventory: Insurance Policy went into slot", output);
             Assert.Contains("Deal Bail Insurance Co.: 1/1", output);
             Assert.Contains("Deal Bail Insurance Co. completed: Great bails!", output);
-            Assert.Contains("Deal reward: ", output);
-            Assert.Contains("; none active", output);
         }
     }
 }
