@@ -38,7 +38,7 @@ namespace CWSkate
         public void Add(string name, float points)
         {
             Names.Add(name);
-            Points += System.Math.Max(0f, points);
+            Points += points;
             idle = 0f;
         }
 
@@ -46,7 +46,7 @@ namespace CWSkate
         // running combo and do not raise the multiplier.
         public void AddBonus(float points)
         {
-            if (!Active || points <= 0f) return;
+            if (!Active) return;
             Points += points;
         }
 

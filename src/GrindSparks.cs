@@ -36,7 +36,6 @@ namespace CWSkate
         /// </summary>
         public void Set(bool on, Vector3 pos, Vector3 dir, float rate)
         {
-            if (ps == null) return;
             transform.position = pos;
             if (dir.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(dir);
             var e = ps.emission;

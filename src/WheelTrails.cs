@@ -49,7 +49,6 @@ namespace CWSkate
         /// </summary>
         public void Tick(bool on, Color rank, float dt, bool proBoard)
         {
-            if (trails == null) return;
             // A trail that starts again drops its old points, so it draws no streak from where
             // it last stopped.
             bool restart = on && !wasOn;
@@ -63,7 +62,6 @@ namespace CWSkate
             float life = Perf.Low ? 0.25f : 0.45f;
             foreach (var tr in trails)
             {
-                if (tr == null) continue;
                 if (restart) tr.Clear();
                 tr.emitting = on;
                 tr.time = life;

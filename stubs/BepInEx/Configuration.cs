@@ -48,7 +48,6 @@ namespace BepInEx.Configuration
         protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
 
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         /// <summary>The "# Acceptable ..." comment line written above the setting.</summary>
         public abstract string ToDescriptionString();
     }
@@ -73,8 +72,6 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-
-        public override bool IsValid(object value) { return MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0; }
 
         public override string ToDescriptionString()
         {

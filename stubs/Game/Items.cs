@@ -99,12 +99,10 @@ public class LifeTimeEntry : ItemDataEntry
 // The per-instance data of an item (wear, upgrades, recorded video ...): travels with it between slots and pickups.
 public class ItemInstanceData
 {
-    public Guid m_guid;
     public List<ItemDataEntry> m_dataEntries = new List<ItemDataEntry>();
 
     public ItemInstanceData(Guid guid)
     {
-        m_guid = guid;
     }
 
     public bool TryGetEntry<T>(out T entry) where T : ItemDataEntry
@@ -141,7 +139,6 @@ public class ItemInstance : MonoBehaviour
         instanceData = data;
         foreach (var b in GetComponentsInChildren<ItemInstanceBehaviour>(true))
         {
-            b.itemInstance = this;
             b.isHeldByMe = heldByMe;
             b.ConfigItem(data, playerView);
         }
@@ -171,7 +168,6 @@ public class ItemInstance : MonoBehaviour
 
 public abstract class ItemInstanceBehaviour : MonoBehaviour
 {
-    public ItemInstance itemInstance;
     public bool isHeldByMe;
 
     public abstract void ConfigItem(ItemInstanceData data, PhotonView playerView);

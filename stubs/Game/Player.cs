@@ -1,5 +1,4 @@
 // Stand-in for the host game: the player (data, references, input) and its health.
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
@@ -16,9 +15,8 @@ public partial class Player : MonoBehaviour
 
     // Only the player made for this client is local: monsters, peers and placed players never are.
     public bool IsLocal => this == localPlayer;
-    public bool inputLocked;
 
-    public bool HasLockedInput() => inputLocked || data.dead;
+    public bool HasLockedInput() => data.dead;
     public bool Ragdoll() => data.dead || data.fallTime > 0f;
 
     public Vector3 Center() => refs.ragdoll.GetBodypart(BodypartType.Torso).rig.position;
@@ -137,8 +135,8 @@ public partial class Player : MonoBehaviour
     public class PlayerInput
     {
         public Vector2 movementInput, lookInput;
-        public bool jumpWasPressed, jumpIsPressed, sprintIsPressed, crouchWasPressed, crouchIsPressed;
-        public bool clickWasPressed, clickIsPressed, interactWasPressed, emoteIsPressed;
+        public bool jumpWasPressed, sprintIsPressed, crouchWasPressed;
+        public bool clickWasPressed, interactWasPressed, emoteIsPressed;
         public InputActionReference jumpAction, sprintAction, crouchAction;
 
         // Reads this frame's keys and mouse into the input fields.
@@ -150,12 +148,9 @@ public partial class Player : MonoBehaviour
                 (Input.GetKey(KeyCode.W) ? 1f : 0f) - (Input.GetKey(KeyCode.S) ? 1f : 0f)) : Vector2.zero;
             lookInput = take ? Input.mouseDelta : Vector2.zero;
             jumpWasPressed = take && GlobalInputHandler.JumpKey.GetKeyDown();
-            jumpIsPressed = take && GlobalInputHandler.JumpKey.GetKey();
             sprintIsPressed = take && GlobalInputHandler.SprintKey.GetKey();
             crouchWasPressed = take && GlobalInputHandler.CrouchKey.GetKeyDown();
-            crouchIsPressed = take && GlobalInputHandler.CrouchKey.GetKey();
             clickWasPressed = take && Input.GetMouseButtonDown(0);
-            clickIsPressed = take && Input.GetMouseButton(0);
             interactWasPressed = take && Input.GetKeyDown(KeyCode.E);
             emoteIsPressed = take && Input.GetKey(KeyCode.T);
         }

@@ -152,10 +152,9 @@ public static class GlobalInputHandler
     public static KeySetting JumpKey = new KeySetting(KeyCode.Space);
     public static KeySetting SprintKey = new KeySetting(KeyCode.LeftShift);
     public static KeySetting CrouchKey = new KeySetting(KeyCode.LeftControl);
-    public static bool menuOpen;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static bool CanTakeInput() => !menuOpen;
+    public static bool CanTakeInput() => true;
 }
 
 // Locks and hides the cursor while playing, as the game does.
@@ -164,8 +163,8 @@ public class CursorHandler : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Update()
     {
-        Cursor.lockState = GlobalInputHandler.menuOpen ? CursorLockMode.None : CursorLockMode.Locked;
-        Cursor.visible = GlobalInputHandler.menuOpen;
+        Cursor.lockState = CursorLockMode.Locked;
+        Cursor.visible = false;
     }
 }
 

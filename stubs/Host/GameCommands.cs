@@ -1,7 +1,6 @@
 // Stand-in for the host program: scenario commands for the game's objects (items, monsters, props).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 

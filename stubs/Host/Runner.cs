@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using BepInEx;
@@ -51,7 +50,7 @@ namespace Host
             EngineLoop.PhysicsStep = Physics.Simulate;
             UnityEngine.Random.InitState(1);
 
-            World = new World(this);
+            World = new World();
             World.BuildAssets();
             LoadPlugin();
             World.BuildScene();
@@ -81,12 +80,6 @@ namespace Host
         {
             EngineLoop.Frame(FrameTime);
             Observe();
-        }
-
-        public void Run(float seconds)
-        {
-            int frames = Mathf.Max(1, (int)Math.Round(seconds / FrameTime));
-            for (int i = 0; i < frames; i++) Frame();
         }
 
         // The texts on screen this frame: shadows and repeats folded, rich text stripped.

@@ -7,11 +7,8 @@ namespace Host
 {
     public class World
     {
-        private readonly Runner runner;
         private int nextView = 1001;
         public Player Local;
-
-        public World(Runner runner) { this.runner = runner; }
 
         // Game assets that exist before any plug-in loads.
         public void BuildAssets() => Assets.Build();

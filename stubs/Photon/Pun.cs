@@ -180,16 +180,6 @@ namespace Photon.Pun
             view.ViewID = viewID;
         }
 
-        /// <summary>Back to offline with a fresh local player (actor 1) and no views.</summary>
-        public static void Reset()
-        {
-            PhotonNetwork.Room = null;
-            PhotonNetwork.Local = new Player(1, "", true);
-            PhotonNetwork.OfflineMode = false;
-            localIsMaster = true;
-            Views.Clear();
-        }
-
         internal static void Merge(Hashtable into, Hashtable from)
         {
             foreach (var kv in from)

@@ -82,16 +82,13 @@ namespace UnityEngine
         }
 
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) return;
             Report("PlayOneShot " + clip.name + " vol " + F(volumeScale * vol));
         }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
             if (clip == null) return;

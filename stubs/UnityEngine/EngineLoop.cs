@@ -160,7 +160,6 @@ namespace UnityEngine
         public static float fixedTime { get; internal set; }
         public static float unscaledTime => frameTime;
         public static float unscaledDeltaTime => frameDelta;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
         internal static void BeginFrame(float dt)

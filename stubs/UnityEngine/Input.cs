@@ -25,7 +25,6 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> wanted = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         private static readonly List<KeyCode> taps = new List<KeyCode>();
         private static Vector2 wantedMouseDelta;
 
@@ -42,9 +41,8 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             down.Clear();
-            up.Clear();
             foreach (var k in new List<KeyCode>(held))
-                if (!wanted.Contains(k)) { held.Remove(k); up.Add(k); }
+                if (!wanted.Contains(k)) held.Remove(k);
             foreach (var k in wanted)
                 if (held.Add(k)) down.Add(k);
             foreach (var k in taps)
@@ -57,8 +55,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
     }
 
@@ -81,7 +77,6 @@ namespace UnityEngine
     public static class Application
     {
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static bool isPlaying => true;
         public static void OpenURL(string url) => Debug.Log("Open URL: " + url);
     }
 
@@ -93,8 +88,6 @@ namespace UnityEngine
         public static Action<LogType, string> Printed = (type, text) => Console.WriteLine("[Unity " + type + "] " + text);
 
         public static void Log(object message) => Printed(LogType.Log, message?.ToString());
-        public static void LogWarning(object message) => Printed(LogType.Warning, message?.ToString());
-        public static void LogError(object message) => Printed(LogType.Error, message?.ToString());
         public static void LogException(Exception exception) => Printed(LogType.Exception, exception.ToString());
     }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine.InputSystem
     public class InputAction
     {
         public KeyCode key;
-        public InputAction(KeyCode key) { this.key = key; }
         public bool IsPressed() => Input.GetKey(key);
     }
 

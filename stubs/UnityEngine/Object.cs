@@ -66,24 +66,10 @@ namespace UnityEngine
         internal virtual void DestroyNow() { destroyed = true; }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             var copy = Instantiate(original);
             TransformOf(copy)?.SetParent(parent, worldPositionStays);
-            return copy;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var copy = Instantiate(original);
-            TransformOf(copy)?.SetPositionAndRotation(position, rotation);
-            return copy;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var copy = Instantiate(original);
-            var t = TransformOf(copy);
-            if (t != null) { t.SetParent(parent, false); t.SetPositionAndRotation(position, rotation); }
             return copy;
         }
 
@@ -98,12 +84,6 @@ namespace UnityEngine
             Cloner.CopyFields(original, copy, null);
             copy.name = original.name + "(Clone)";
             return copy;
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            var all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -138,9 +118,7 @@ namespace UnityEngine
         public Transform transform { get; }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public GameObject gameObject => this;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -188,11 +166,6 @@ namespace UnityEngine
                 if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -200,13 +173,11 @@ namespace UnityEngine
                 if (!c.destroyed && c is T t) list.Add(t);
             return list.ToArray();
         }
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             var all = GetComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default;
         }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
@@ -219,7 +190,6 @@ namespace UnityEngine
             list.AddRange(g.GetComponents<T>());
             foreach (var child in g.transform.Children()) Collect(child.gameObject, includeInactive, list);
         }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = transform; t != null; t = t.parent)
@@ -229,21 +199,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var g in All())
-                if (g.activeInHierarchy && (g.name == name || (name.Contains("/") && g.transform.Path().EndsWith(name.TrimStart('/')))))
-                    return g;
-            return null;
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -285,20 +240,15 @@ namespace UnityEngine
 
         public GameObject gameObject => owner;
         public Transform transform => owner.transform;
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
         public bool CompareTag(string t) => owner.CompareTag(t);
 
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
-        public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => owner.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => owner.GetComponentsInParent<T>(includeInactive);
 
         internal override void DestroyNow()
         {
@@ -336,7 +286,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public static void print(object message) { Debug.Log(message); }
     }
 
     // Copies objects the way Instantiate does: serialized fields are copied, references inside the

@@ -9,28 +9,18 @@ namespace UnityEngine
 
     public struct GradientColorKey
     {
-        public Color color;
-        public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
+        public GradientColorKey(Color col, float time) { }
     }
 
     public struct GradientAlphaKey
     {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+        public GradientAlphaKey(float alpha, float time) { }
     }
 
-    // Colour and alpha keys over a particle's life; kept, never evaluated.
     public class Gradient
     {
-        public GradientColorKey[] colorKeys { get; private set; } = new GradientColorKey[0];
-        public GradientAlphaKey[] alphaKeys { get; private set; } = new GradientAlphaKey[0];
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            this.colorKeys = (GradientColorKey[])colorKeys.Clone();
-            this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
         }
     }
 
@@ -46,12 +36,11 @@ namespace UnityEngine
         // A constant or a random value between two constants.
         public struct MinMaxCurve
         {
-            public float constantMin;
             public float constantMax;
-            public float constant { get { return constantMax; } set { constantMin = constantMax = value; } }
+            public float constant { get { return constantMax; } set { constantMax = value; } }
 
-            public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
-            public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
+            public MinMaxCurve(float constant) { constantMax = constant; }
+            public MinMaxCurve(float min, float max) { constantMax = max; }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
@@ -59,14 +48,9 @@ namespace UnityEngine
         // A colour, a random colour between two, or a gradient.
         public struct MinMaxGradient
         {
-            public Color colorMin;
-            public Color colorMax;
-            public Gradient gradient;
-            public Color color { get { return colorMax; } set { colorMin = colorMax = value; } }
-
-            public MinMaxGradient(Color color) { colorMin = colorMax = color; gradient = null; }
-            public MinMaxGradient(Color min, Color max) { colorMin = min; colorMax = max; gradient = null; }
-            public MinMaxGradient(Gradient gradient) { colorMin = colorMax = Color.white; this.gradient = gradient; }
+            public MinMaxGradient(Color color) { }
+            public MinMaxGradient(Color min, Color max) { }
+            public MinMaxGradient(Gradient gradient) { }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);

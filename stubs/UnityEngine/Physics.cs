@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
         public PhysicsMaterialCombine frictionCombine;
-        public PhysicsMaterial() { }
         public PhysicsMaterial(string name) { this.name = name; }
     }
 
@@ -54,25 +53,18 @@ namespace UnityEngine
         public float distance;
         public Collider collider { get; internal set; }
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public struct ContactPoint
     {
-        public Vector3 point, normal;
-        public Collider thisCollider, otherCollider;
+        public Vector3 normal;
     }
 
     public class Collision
     {
         internal ContactPoint contact;
         public Vector3 relativeVelocity { get; internal set; }
-        public Vector3 impulse { get; internal set; }
         public Collider collider { get; internal set; }
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public ContactPoint[] contacts => new[] { contact };
         public ContactPoint GetContact(int index) => contact;
     }
 
@@ -82,10 +74,8 @@ namespace UnityEngine
         private Vector3 vel, angVel;
 
         public Vector3 linearVelocity { get { return vel; } set { vel = value; } }
-        public Vector3 velocity { get { return vel; } set { vel = value; } }
         public Vector3 angularVelocity { get { return angVel; } set { angVel = value; } }
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public float maxAngularVelocity { get; set; } = 7f;
         public bool useGravity { get; set; } = true;
@@ -95,13 +85,10 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public Vector3 centerOfMass { get; set; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
-        public void AddForce(Vector3 f) => AddForce(f, ForceMode.Force);
         public void AddForce(Vector3 f, ForceMode mode)
         {
             if (isKinematic) return;
@@ -113,7 +100,6 @@ namespace UnityEngine
                 case ForceMode.VelocityChange: vel += f; break;
             }
         }
-        public void AddTorque(Vector3 t) => AddTorque(t, ForceMode.Force);
         public void AddTorque(Vector3 t, ForceMode mode)
         {
             if (isKinematic || freezeRotation) return;
@@ -128,7 +114,6 @@ namespace UnityEngine
             if (isKinematic) { force = accel = Vector3.zero; return; }
             vel += (force / Mathf.Max(mass, 1e-4f) + accel + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
             force = accel = Vector3.zero;
-            vel *= Mathf.Clamp01(1f - drag * dt);
             if ((constraints & RigidbodyConstraints.FreezePosition) != 0) vel = Vector3.zero;
             transform.position += vel * dt;
             if (freezeRotation) { angVel = Vector3.zero; return; }
@@ -142,21 +127,11 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public PhysicsMaterial sharedMaterial { get; set; }
-        public PhysicsMaterial material { get { return sharedMaterial ?? (sharedMaterial = new PhysicsMaterial()); } set { sharedMaterial = value; } }
         public Rigidbody attachedRigidbody => gameObject.GetComponentInParent<Rigidbody>(true);
         public Bounds bounds => Shape.Of(this).Bounds();
         public Vector3 ClosestPoint(Vector3 position) => Shape.Of(this).Closest(position);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
-        public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
-        {
-            hit = default;
-            if (!Shape.Of(this).Ray(ray.origin, ray.direction.normalized, maxDistance, out hit.distance, out hit.normal)) return false;
-            hit.point = ray.origin + ray.direction.normalized * hit.distance;
-            hit.collider = this;
-            return true;
-        }
     }
 
     public class BoxCollider : Collider
@@ -167,13 +142,11 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
     }
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public int direction { get; set; } = 1;
@@ -184,12 +157,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
-    }
-
-    public struct Ray
-    {
-        public Vector3 origin, direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
     }
 
     // A collider in world space: a core (point, segment or box) grown by a radius.
@@ -215,7 +182,7 @@ namespace UnityEngine
                 case BoxCollider box:
                     return Box(t.TransformPoint(box.center), Vector3.Scale(box.size, s) * 0.5f, t.rotation);
                 case SphereCollider sph:
-                    return Point(t.TransformPoint(sph.center), sph.radius * Mathf.Max(s.x, Mathf.Max(s.y, s.z)));
+                    return Point(t.position, sph.radius * Mathf.Max(s.x, Mathf.Max(s.y, s.z)));
                 case CapsuleCollider cap:
                 {
                     int d = Mathf.Clamp(cap.direction, 0, 2);
@@ -224,7 +191,7 @@ namespace UnityEngine
                     float r = cap.radius * across;
                     float halfLen = Mathf.Max(0f, cap.height * along * 0.5f - r);
                     var axis = t.rotation * (d == 0 ? Vector3.right : d == 1 ? Vector3.up : Vector3.forward);
-                    var centre = t.TransformPoint(cap.center);
+                    var centre = t.position;
                     return Segment(centre - axis * halfLen, centre + axis * halfLen, r);
                 }
                 case MeshCollider mc:
@@ -551,12 +518,11 @@ namespace UnityEngine
         }
 
         // How far two shapes overlap and along which normal (pointing from s2 to s1); false when apart.
-        public static bool Penetration(Shape s1, Shape s2, out Vector3 normal, out float depth, out Vector3 point)
+        public static bool Penetration(Shape s1, Shape s2, out Vector3 normal, out float depth)
         {
             normal = Vector3.up;
             depth = 0f;
-            point = s2.a;
-            if (s1.kind == 1 && s2.kind == 1) return BoxBox(s1, s2, out normal, out depth, out point);
+            if (s1.kind == 1 && s2.kind == 1) return BoxBox(s1, s2, out normal, out depth);
             float d = CoreDistance(s1, s2, out var p1, out var p2);
             float r = s1.radius + s2.radius;
             if (d > 1e-5f)
@@ -564,14 +530,13 @@ namespace UnityEngine
                 if (d >= r) return false;
                 normal = (p1 - p2) / d;
                 depth = r - d;
-                point = p2 + normal * s2.radius;
                 return true;
             }
             // The cores cross: push out of the box along its shallowest axis.
             bool flip = s1.kind == 1;
             var box = flip ? s1 : s2;
             var other = flip ? s2 : s1;
-            if (box.kind != 1) { depth = r; point = p2; return true; }
+            if (box.kind != 1) { depth = r; return true; }
             var centre = (other.a + other.b) * 0.5f;
             var l = Quaternion.Inverse(box.rot) * (centre - box.a);
             var ext = Quaternion.Inverse(box.rot) * (other.b - other.a) * 0.5f;
@@ -587,15 +552,13 @@ namespace UnityEngine
             nl[axis] = l[axis] >= 0f ? 1f : -1f;
             normal = box.rot * nl * (flip ? -1f : 1f);
             depth = best + other.radius;
-            point = p2;
             return true;
         }
 
-        private static bool BoxBox(Shape s1, Shape s2, out Vector3 normal, out float depth, out Vector3 point)
+        private static bool BoxBox(Shape s1, Shape s2, out Vector3 normal, out float depth)
         {
             normal = Vector3.up;
             depth = float.PositiveInfinity;
-            point = s2.Closest(s1.a);
             var axes = new List<Vector3>(15);
             var u1 = new[] { s1.rot * Vector3.right, s1.rot * Vector3.up, s1.rot * Vector3.forward };
             var u2 = new[] { s2.rot * Vector3.right, s2.rot * Vector3.up, s2.rot * Vector3.forward };
@@ -635,7 +598,7 @@ namespace UnityEngine
                     normal = core > 1e-6f ? (p1 - p2) / core : -dir;
                     // Two shapes with no radius (boxes) touch at a core distance too small to give
                     // a direction: the face comes from the overlap just past the touch.
-                    if (r < 1e-4f && Penetration(s1.Moved(dir * (t + 2e-3f)), s2, out var face, out _, out _)) normal = face;
+                    if (r < 1e-4f && Penetration(s1.Moved(dir * (t + 2e-3f)), s2, out var face, out _)) normal = face;
                     point = p2 + normal * s2.radius;
                     return true;
                 }
@@ -662,7 +625,7 @@ namespace UnityEngine
             {
                 if (!g.activeInHierarchy || (mask & (1 << g.layer)) == 0) continue;
                 foreach (var c in g.components)
-                    if (c is Collider col && col.enabled && !col.destroyed && (!col.isTrigger || q == QueryTriggerInteraction.Collide))
+                    if (c is Collider col && col.enabled && !col.destroyed)
                         yield return col;
             }
         }
@@ -695,15 +658,11 @@ namespace UnityEngine
             hitInfo = hits[0];
             return true;
         }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             RayAll(origin, direction, maxDistance, layerMask, q).ToArray();
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Fill(RayAll(origin, direction, maxDistance, layerMask, q), results);
 
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Linecast(start, end, out _, layerMask, q);
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, q);
 
@@ -749,7 +708,7 @@ namespace UnityEngine
                 foreach (var c in g.components)
                 {
                     if (c is Rigidbody rb && !rb.destroyed) bodies.Add(rb);
-                    else if (c is Collider col && col.enabled && !col.isTrigger)
+                    else if (c is Collider col && col.enabled)
                     {
                         var owner = col.attachedRigidbody;
                         if (owner == null || owner.isKinematic) statics.Add((col, Shape.Of(col)));
@@ -763,19 +722,19 @@ namespace UnityEngine
                 if (rb.isKinematic || !rb.detectCollisions) continue;
                 foreach (var own in rb.GetComponentsInChildren<Collider>())
                 {
-                    if (own.isTrigger || !own.enabled || own.attachedRigidbody != rb) continue;
+                    if (!own.enabled || own.attachedRigidbody != rb) continue;
                     foreach (var (col, shape) in statics)
                     {
                         if (col.transform.IsChildOf(rb.transform)) continue;
-                        if (!Geometry.Penetration(Shape.Of(own), shape, out var n, out float depth, out var point)) continue;
+                        if (!Geometry.Penetration(Shape.Of(own), shape, out var n, out float depth)) continue;
                         rb.transform.position += n * depth;
                         var v = rb.linearVelocity;
                         float vn = Vector3.Dot(v, n);
                         if (!touching.Contains((own, col)) && !now.Contains((own, col)))
                         {
-                            var collision = new Collision { collider = col, relativeVelocity = -v, impulse = -n * vn * rb.mass, contact = new ContactPoint { point = point, normal = n, thisCollider = own, otherCollider = col } };
+                            var collision = new Collision { collider = col, relativeVelocity = -v, contact = new ContactPoint { normal = n } };
                             EngineLoop.SendToObject(rb.gameObject, "OnCollisionEnter", collision);
-                            var back = new Collision { collider = own, relativeVelocity = v, impulse = n * vn * rb.mass, contact = new ContactPoint { point = point, normal = -n, thisCollider = col, otherCollider = own } };
+                            var back = new Collision { collider = own, relativeVelocity = v, contact = new ContactPoint { normal = -n } };
                             EngineLoop.SendToObject(col.gameObject, "OnCollisionEnter", back);
                         }
                         now.Add((own, col));

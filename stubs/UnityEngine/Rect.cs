@@ -15,9 +15,5 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        /// True when the point lies inside; the right and bottom edges are excluded.
-        public bool Contains(Vector2 point) =>
-            point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
     }
 }

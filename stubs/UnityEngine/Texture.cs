@@ -161,13 +161,10 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             if (texture == null) throw new ArgumentNullException(nameof(texture));
-            return new Sprite { texture = texture, name = texture.name };
+            return new Sprite { name = texture.name };
         }
     }
 
@@ -204,7 +201,6 @@ namespace UnityEngine
             }
         }
 
-        public static byte[] EncodeToJPG(this Texture2D tex) => EncodeToJPG(tex, 75);
         public static byte[] EncodeToJPG(this Texture2D tex, int quality)
         {
             using (var ms = new MemoryStream())

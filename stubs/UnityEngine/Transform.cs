@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine: the transform hierarchy with local and world poses.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform parentT;
         private readonly List<Transform> children = new List<Transform>();
@@ -15,7 +14,6 @@ namespace UnityEngine
         internal Transform() { }
 
         internal List<Transform> Children() => new List<Transform>(children);
-        internal string Path() => parentT == null ? name : parentT.Path() + "/" + name;
 
         internal void CopyPose(Transform t)
         {
@@ -38,7 +36,6 @@ namespace UnityEngine
             get { return parentT == null ? localRot : parentT.rotation * localRot; }
             set { localRot = (parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value).normalized; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale => parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl);
 
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
@@ -61,34 +58,13 @@ namespace UnityEngine
             var inParent = parentT == null ? p : parentT.InverseTransformPoint(p);
             return Divide(Quaternion.Inverse(localRot) * (inParent - localPos), localScl);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         private static Vector3 Divide(Vector3 v, Vector3 s) =>
             new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-        public void Translate(Vector3 translation, Space relativeTo) =>
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRot * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(Vector3 axis, float angle) => localRotation = localRot * Quaternion.AngleAxis(angle, axis);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            var d = worldPosition - position;
-            if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp);
-        }
-        public void LookAt(Transform target) => LookAt(target.position);
-
         public Transform parent { get { return parentT; } set { SetParent(value, true); } }
         public Transform root => parentT == null ? this : parentT.root;
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == this || (p != null && p.IsChildOf(this))) return;
@@ -133,10 +109,5 @@ namespace UnityEngine
             }
             return t;
         }
-
-
-        public IEnumerator GetEnumerator() => Children().GetEnumerator();
     }
-
-    public enum Space { World, Self }
 }
