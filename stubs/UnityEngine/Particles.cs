@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: particle systems (the settings the plug-in reads back kept, nothing simulated) and gradients.
+// Stand-in for the Unity engine: particle systems (settings kept where something reads them, nothing simulated) and gradients.
 using System;
 
 namespace UnityEngine
