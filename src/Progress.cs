@@ -36,6 +36,8 @@ internal static class Progress
     }
 
     private static Dictionary<string, Entry> data;
+    private static bool loaded;
+    private static float loadRetryAt;
     private static string cachedKey;
     private static int cachedFrame = -1;
     private static float publishTimer;
@@ -44,14 +46,15 @@ internal static class Progress
     private static string FilePath => Path.Combine(BepInEx.Paths.ConfigPath, "cwskate_progress.txt");
 
     /// <summary>
-    /// Lazy and runs at most once: data is assigned before the read, so a failed or partial read is
-    /// never retried. Whatever loaded is kept, and later writes overwrite the file with it.
+    /// Lazy and runs until the file has been read: a failed read is tried again a second later, and
+    /// until then Write leaves the file alone, so the stored progress isn't overwritten.
     /// </summary>
     private static void Load()
     {
-        if (data != null)
+        if (loaded || (data != null && Time.unscaledTime < loadRetryAt))
             return;
-        data = new Dictionary<string, Entry>();
+        loadRetryAt = Time.unscaledTime + 1f;
+        data ??= new Dictionary<string, Entry>();
         try
         {
             if (File.Exists(FilePath))
@@ -79,6 +82,7 @@ internal static class Progress
                             ParseTop(data[p[0]], p[6]);
                     }
                 }
+                loaded = true;
             }
             else // migrate the old stored values once
             {
@@ -90,6 +94,7 @@ internal static class Progress
                     aura = SkatePlugin.OldTotalAura.Value,
                     best = SkatePlugin.OldBestCombo.Value,
                 };
+                loaded = true;
                 Write();
             }
         }
@@ -204,6 +209,8 @@ internal static class Progress
 
     private static void Write()
     {
+        if (!loaded)
+            return;
         try
         {
             var lines = new List<string> { "# CW Skate progress: key|ownsBoard|boardsWaiting|aura|bestCombo|stats|topCombos" };

@@ -35,12 +35,22 @@ namespace Host
         private static object Convert(string s, Type type) =>
             type.IsEnum ? Enum.Parse(type, s, true) : System.Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
 
+        // Files held open with no sharing, as another program holding them does.
+        private readonly Dictionary<string, FileStream> locked = new Dictionary<string, FileStream>();
+
         // file <path in the run folder> png <w> <h> <r> <g> <b> | bytes <text>: a picture of one colour, or raw
-        // bytes (\n for a new line).
+        // bytes (\n for a new line); lock | unlock: held open so that no one can read or write it, or let go.
         private void WriteFile(List<string> a)
         {
             string path = Path.Combine(runDir, a[1]);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
+            if (a[2] == "lock" || a[2] == "unlock")
+            {
+                if (a[2] == "lock") locked[a[1]] = new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+                else locked[a[1]].Dispose();
+                Print("file " + a[2] + "ed: " + a[1]);
+                return;
+            }
             if (a[2] == "png")
             {
                 var tex = new Texture2D((int)N(a[3]), (int)N(a[4]));

@@ -115,7 +115,8 @@ namespace CWSkate.Tests
 
         // Job 7: three tricks chain into one combo worth its points times three; it ends into
         // aura with a new best and a rank up, kept in cwskate_progress.txt, and a second run in
-        // the same folder starts from it.
+        // the same folder starts from it, even when the file is locked at first: it is read when
+        // let go, and the next trick adds to it.
         [Fact]
         public void ComboEndsIntoAuraKeptForTheNextRun()
         {
@@ -131,8 +132,10 @@ namespace CWSkate.Tests
             Assert.EndsWith("aura " + aura, LastState(output).Trim());
             Assert.Contains("|" + aura + "|" + aura + "|", File.ReadAllText(Path.Combine(dir, "BepInEx", "config", "cwskate_progress.txt")));
 
-            string second = Run("wait 0.1\nstate\n", dir);
-            Assert.EndsWith("aura " + aura, LastState(second).Trim());
+            const string file = "file BepInEx/config/cwskate_progress.txt ";
+            string second = Run(file + "lock\n" + OnBoard + file + "unlock\n" + Ollie + "press F\nwait 3\nstate\n", dir);
+            long kickflip = long.Parse(Regex.Match(second, @"screen: \+([0-9,]+) AURA").Groups[1].Value.Replace(",", ""));
+            Assert.EndsWith("aura " + (aura + kickflip), LastState(second).Trim());
         }
 
         // A hippie jump on flat ground banks as one trick (no Drop beside it), and AuraMultiplier 2
