@@ -30,9 +30,9 @@ internal static class Melee
 
         // One hit per player per swing, even when several of its colliders overlap.
         struck.Clear();
-        // The radius is padded 0.4 past range because InReach accepts colliders within 0.5 of a
+        // The radius is padded 0.5 past range because InReach accepts colliders within 0.5 of a
         // probe up to range away. Only the first 128 colliders are examined; the rest are dropped.
-        int count = Physics.OverlapSphereNonAlloc(eye, range + 0.4f, hits, ~(1 << 29), QueryTriggerInteraction.Ignore);
+        int count = Physics.OverlapSphereNonAlloc(eye, range + 0.5f, hits, ~(1 << 29), QueryTriggerInteraction.Ignore);
         bool hitSomething = false;
         Vector3 impact = eye + look * range * 0.6f;
 

@@ -240,7 +240,8 @@ internal static class Progress
             if (cachedFrame == Time.frameCount && cachedKey != null)
                 return cachedKey;
             cachedFrame = Time.frameCount;
-            cachedKey = ComputeKey();
+            // A room name or nickname may hold the file's column separator or a line break.
+            cachedKey = ComputeKey().Replace("|", "/").Replace("\n", " ").Replace("\r", "");
             return cachedKey;
         }
     }

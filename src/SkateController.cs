@@ -1501,15 +1501,15 @@ namespace CWSkate
 
             Vector3 push = impulse + accel * dt;
             // In the air and on rails a push changes the air velocity directly. A push stronger
-            // than 1.5 knocks the rider off the rail into the air.
+            // than 1.5 knocks the rider off the rail into the air, carrying the push.
             if (airborne || grinding)
             {
-                airVel += new Vector3(push.x, 0f, push.z);
                 if (grinding && push.magnitude > 1.5f)
                 {
                     EndGrind();
                     TakeOff(ollie: false);
                 }
+                airVel += new Vector3(push.x, 0f, push.z);
                 return false;
             }
 
