@@ -564,7 +564,7 @@ namespace CWSkate
         /// </summary>
         private string BlockReason()
         {
-            if (player.data.inWaterAmount > WallrideMinInto)
+            if (player.data.inWaterAmount > 0.2f)
                 return Lang.T("ДОСКА НЕ ПЛАВАЕТ", "THE BOARD DOESN'T FLOAT");
             if (player.data.currentBed != null)
                 return Lang.T("НЕ В КРОВАТИ", "NOT IN BED");
@@ -725,7 +725,7 @@ namespace CWSkate
             string block = BlockReason();
             if (block != null)
             {
-                if (player.data.inWaterAmount > WallrideMinInto)
+                if (player.data.inWaterAmount > 0.2f)
                     SkateHUD.Popup(block, new Color(0.5f, 0.8f, 1f), 2f, small: true);
                 // Cleared before StopRiding, so going into water or a bed never banks the combo.
                 combo.Clear();
@@ -815,7 +815,7 @@ namespace CWSkate
                 if (jumpDown) pendingOllie = true;
                 // Steering on a monster turns the body at 180°/s past a 0.2 dead zone; heading
                 // follows it.
-                if (Mathf.Abs(rawMove.x) > WallrideMinInto)
+                if (Mathf.Abs(rawMove.x) > 0.2f)
                 {
                     bodyYaw += rawMove.x * 180f * dt;
                     heading = bodyYaw - (fakie ? 180f : 0f);
@@ -896,7 +896,7 @@ namespace CWSkate
 
                 // Crouch above 1.5 m/s is a manual, but never while charging, kickturning or
                 // preparing a boneless.
-                bool wantManual = rawCrouch && canTrick && speed > ChaseRunSpeed && !charging
+                bool wantManual = rawCrouch && canTrick && speed > 1.5f && !charging
                     && !kickturning && !pendingBoneless;
                 // Forward held picks the nose manual.
                 bool nose = rawMove.y > 0.5f;
@@ -962,7 +962,7 @@ namespace CWSkate
                 if (sliding) EndSlide();
 
                 // Spinning in the air: hold left / right.
-                if (canTrick && Mathf.Abs(rawMove.x) > WallrideMinInto)
+                if (canTrick && Mathf.Abs(rawMove.x) > 0.2f)
                 {
                     // Air spin needs an ollie, or a quarter second of air, so rolling off a kerb
                     // doesn't spin at once.
@@ -1059,7 +1059,7 @@ namespace CWSkate
             // Lean follows steering, reaching full at 4 m/s, and eases to zero in the air or on a
             // rail.
             lean = Mathf.MoveTowards(lean, (airborne || grinding) ? 0f : rawMove.x * Mathf.Clamp01(speed / 4f), dt * 4f);
-            wobble = Mathf.MoveTowards(wobble, 0f, dt * KickturnMaxSpeed);
+            wobble = Mathf.MoveTowards(wobble, 0f, dt * 2.5f);
 
             Vector3 headingDir = YawDir(heading);
             Vector3 right = Vector3.Cross(Vector3.up, headingDir);
@@ -1068,7 +1068,7 @@ namespace CWSkate
             // Body up direction: lean to the side, drift, tail or nose tilt, a strong lean into a
             // wall, and a 17 rad/s shake from wobble.
             Vector3 comLean = (Vector3.up + right * lean * 0.22f + Vector3.ClampMagnitude(flatExt * 0.12f, 0.35f)
-                - bodyDir * WallrideMinInto * manualBlend + bodyDir * WallrideMinInto * noseBlend
+                - bodyDir * 0.2f * manualBlend + bodyDir * 0.2f * noseBlend
                 + (wallriding ? wallNormal * 0.9f : Vector3.zero)
                 + right * Mathf.Sin(Time.time * 17f) * wobble * 0.15f).normalized;
             supermanBlend = Mathf.MoveTowards(supermanBlend, airborne && grab == Grab.Superman ? 1f : 0f, dt * 6f);
@@ -1564,7 +1564,7 @@ namespace CWSkate
                 if (skitching && (skitchTarget == owner)) continue;
                 // Standing on their own head is the monster grind.
                 if (airborne && SkatePlugin.MonsterGrinds.Value
-                    && c.bounds.max.y < hipPos.y - WallrideMinInto)
+                    && c.bounds.max.y < hipPos.y - 0.2f)
                     continue;
                 // The first monster found ends the check.
                 MonsterBonk(owner);
@@ -1643,7 +1643,7 @@ namespace CWSkate
                 pushTimer = SkatePlugin.PushInterval.Value;
                 // The push kick lasts 0.85 of the interval, kept between 0.2 and 0.5 s. The head
                 // dip lasts 70% of it.
-                kickDur = Mathf.Clamp(SkatePlugin.PushInterval.Value * TrainGap, 0.2f, 0.5f);
+                kickDur = Mathf.Clamp(SkatePlugin.PushInterval.Value * 0.85f, 0.2f, 0.5f);
                 kickT = 0f;
                 pushDip = kickDur * 0.7f;
                 // Sent so other clients play the same push kick.
@@ -2377,7 +2377,7 @@ namespace CWSkate
             if (!SkatePlugin.GrindsEnabled.Value || airTime < 0.15f || v.y > 0.5f || flip != Flip.None) return false;
             // Only after an ollie, faster than 1.5 m/s, and 0.4 s after the last grind, so popping
             // off a rail can't land straight back on it.
-            if (!ollieThisAir || skitching || airVel.magnitude < ChaseRunSpeed || sinceGrind < 0.4f) return false;
+            if (!ollieThisAir || skitching || airVel.magnitude < 1.5f || sinceGrind < 0.4f) return false;
             if (grindMask == -1) grindMask = LayerMask.GetMask("Terrain", "Prop", "Default");
 
             // Where the board is, not where the ragdoll's hips are taken to be.
@@ -2431,7 +2431,7 @@ namespace CWSkate
             railPoint = point;
             railDir = new Vector3(dir.x, 0f, dir.z).normalized;
             // Keeps the speed you were coming in at along the rail.
-            speed = Mathf.Max(Vector3.Dot(new Vector3(airVel.x, 0f, airVel.z), railDir), KickturnMaxSpeed);
+            speed = Mathf.Max(Vector3.Dot(new Vector3(airVel.x, 0f, airVel.z), railDir), 2.5f);
             // Speed keeps only the part along the rail, at least 2.5 m/s.
             heading = Yaw(railDir);
             float offset = Mathf.DeltaAngle(Yaw(railDir), bodyYaw);
@@ -2624,7 +2624,7 @@ namespace CWSkate
             // The clip weight grows with the log of the points: 10,000 gives 1.5, 100,000 gives 2,
             // capped at 2.5.
             if (combo.Count >= 3)
-                SkateActivity.Local(SkateAct.Combo, combo.Count, "", Mathf.Clamp(1f + Mathf.Log10(Mathf.Max(1f, pts / 1000f)) * 0.5f, 1f, KickturnMaxSpeed));
+                SkateActivity.Local(SkateAct.Combo, combo.Count, "", Mathf.Clamp(1f + Mathf.Log10(Mathf.Max(1f, pts / 1000f)) * 0.5f, 1f, 2.5f));
             Progress.AddStat("tricks", combo.Count, false);
             // Distance is flushed before the record is written, so the stats it saves include this
             // ride's metres.
@@ -2717,7 +2717,7 @@ namespace CWSkate
             wallriding = false;
             if (grab != Grab.None) { grab = Grab.None; SyncGrab(); }
             // Knocked off a monster's back: the combo so far is kept.
-            bool kept = external && (monsterGrinding || (Time.time - monsterGrindEndedAt) < ChaseRunSpeed);
+            bool kept = external && (monsterGrinding || (Time.time - monsterGrindEndedAt) < 1.5f);
             // Knocked off a monster's back, or within 1.5 s after leaving one: the combo so far is
             // committed before the general clear below. An unfinished monster grind longer than
             // 0.2 s is added to it first.
@@ -2725,7 +2725,7 @@ namespace CWSkate
             {
                 if (combo.Active || monsterGrinding)
                 {
-                    if (monsterGrinding && monsterGrindTime > WallrideMinInto)
+                    if (monsterGrinding && monsterGrindTime > 0.2f)
                         combo.Add("Monster Grind", 220f + monsterGrindTime * 320f);
                     Commit();
                     SkateHUD.Popup(Lang.T("МОНСТР СБРОСИЛ - КОМБО СОХРАНЕНО", "THROWN OFF THE MONSTER - COMBO SAVED"),
@@ -2766,8 +2766,8 @@ namespace CWSkate
                 // The damage factor is fall / 8, clamped to 0.4..2.5, or 0.4..4 times 1.5 in a
                 // rocket crash. At 16 m/s this is 2 x BailDamage, or 3 x with the rocket.
                 float dmg = perDmg * (rocketCrash
-                    ? Mathf.Clamp(fall / 8f, 0.4f, 4f) * ChaseRunSpeed
-                    : Mathf.Clamp(fall / 8f, 0.4f, KickturnMaxSpeed));
+                    ? Mathf.Clamp(fall / 8f, 0.4f, 4f) * 1.5f
+                    : Mathf.Clamp(fall / 8f, 0.4f, 2.5f));
                 try { player.CallTakeDamage(dmg); }
                 catch (System.Exception ex) { SkatePlugin.Log.LogWarning("Bail damage: " + ex.Message); }
             }
@@ -2781,7 +2781,7 @@ namespace CWSkate
                 // A 10 m/s wall hit gives 14.4.
                 float loss = (external && !hadCombo ? 2f
                     : (6f + impact * 0.6f) * (monster ? 1.3f : 1f) * (wall ? 1.2f : 1f))
-                      * (rocketCrash ? ChaseRunSpeed : 1f);
+                      * (rocketCrash ? 1.5f : 1f);
                 Wear(loss);
             }
             // Read after Wear, so a board snapped by this very crash goes to pieces instead of
@@ -2824,7 +2824,7 @@ namespace CWSkate
                     // of their horizontal speed while the rest is pitched forward and up. Anything
                     // else: a small hop.
                     if (wall)
-                        vel = -pushDir * (topV * 0.3f) + Vector3.up * ChaseRunSpeed;
+                        vel = -pushDir * (topV * 0.3f) + Vector3.up * 1.5f;
                     else if (trip)
                         vel = IsLeg(bp.bodypartType)
                             ? new Vector3(vel.x * 0.2f, vel.y, vel.z * 0.2f)
@@ -2838,7 +2838,7 @@ namespace CWSkate
 
             // Trips and wall hits kick the board back and up. Other bails send it on ahead at 1.1x
             // the body's flat velocity, plus 2 m/s forward.
-            Vector3 boardVel = trip || wall ? -pushDir * 1.2f + Vector3.up * 2.2f : flatV * 1.1f + pushDir * 2f + Vector3.up * KickturnMaxSpeed;
+            Vector3 boardVel = trip || wall ? -pushDir * 1.2f + Vector3.up * 2.2f : flatV * 1.1f + pushDir * 2f + Vector3.up * 2.5f;
             bool inHand = false;
             if (snapped)
             {
@@ -2860,7 +2860,7 @@ namespace CWSkate
                     board.gameObject.SetActive(false);
             }
             if (!inHand)
-                board.Fling(boardVel, trip || wall ? 8f : RocketAccel, false);
+                board.Fling(boardVel, trip || wall ? 8f : 14f, false);
             // Sent after the board's fate is known, so other clients know whether to show it
             // flying.
             NetSync.SendBail(player, inHand);
@@ -2981,7 +2981,7 @@ namespace CWSkate
             }
             if (noseBlend > 0f)
             {
-                Quaternion mt = Quaternion.Euler(RocketAccel * noseBlend, 0f, 0f);
+                Quaternion mt = Quaternion.Euler(14f * noseBlend, 0f, 0f);
                 Vector3 pivot = new Vector3(0f, -0.069f, 0.215f);
                 extra += pivot - mt * pivot;
                 tilt = mt * tilt;
@@ -3235,7 +3235,7 @@ namespace CWSkate
                 Vector3 to = me - pos;
                 // A bot counts as running at us when its speed toward us tops 1.5 m/s. It keeps
                 // counting for 1.5 s after.
-                if (seen && to.sqrMagnitude > 0.01f && Vector3.Dot((pos - prev) / sinceLast, to.normalized) > 1.5f)
+                if (seen && to.sqrMagnitude > 0.01f && Vector3.Dot((pos - prev) / sinceLast, to.normalized) > ChaseRunSpeed)
                     botRunAt[b] = now;
                 if (!botRunAt.TryGetValue(b, out float ran) || now - ran > 1.5f) continue;
 
@@ -3296,7 +3296,7 @@ namespace CWSkate
                 Play(SkateSounds.Chime, 0.9f);
                 Progress.AddStat("escapes", 1);
                 SkateActivity.Local(SkateAct.Escape, combo.Count, "Escaped",
-                    Mathf.Clamp(1.4f + escapeTime * 0.1f, 1.4f, KickturnMaxSpeed));
+                    Mathf.Clamp(1.4f + escapeTime * 0.1f, 1.4f, 2.5f));
             }
             escapeTime = escapeLostFor = 0f;
             escapeClosest = 999f;
@@ -4378,7 +4378,7 @@ namespace CWSkate
                     float approach = Vector3.Dot(fwd, -n);
                     // Travel must meet the wall between about 32° and 78° from head-on. Straight
                     // into it or skimming past doesn't start a ride.
-                    if (approach > TrainGap || approach < WallrideMinInto) continue;
+                    if (approach > 0.85f || approach < WallrideMinInto) continue;
                     StartWallride(n, hit.point, h.magnitude, v.y);
                     return true;
                 }
@@ -4443,7 +4443,7 @@ namespace CWSkate
             bool landed = d.isGrounded && wallVy <= 0f;
             // Ends on 0.15 s lost, 2.6 s on the wall, reaching ground while falling, or dropping
             // below 1.5 m/s.
-            if (wallLost > 0.15f || wallTime > WallrideMaxTime || landed || speed < ChaseRunSpeed)
+            if (wallLost > 0.15f || wallTime > WallrideMaxTime || landed || speed < 1.5f)
             { EndWallride(pop: false, hip: hip); return; }
 
             // Light gravity on the wall, heavier toward the end of the ride.
@@ -4703,7 +4703,7 @@ namespace CWSkate
             // Catching rides at the faster of 1.15x our run and the board's roll, at least 3 m/s
             // and at most PushSpeed + 1.5.
             speed = Mathf.Clamp(Mathf.Max(Mathf.Max(mine.magnitude * 1.15f, travel.magnitude), 3f),
-                0f, SkatePlugin.PushSpeed.Value + ChaseRunSpeed);
+                0f, SkatePlugin.PushSpeed.Value + 1.5f);
             combo.Add("Board Throw", 80f);
             combo.KeepAlive();
             SkateActivity.Local(SkateAct.BoardThrow, combo.Count, "Board Throw");
@@ -4727,7 +4727,7 @@ namespace CWSkate
             if (!SkatePlugin.WearEnabled.Value || w < 0.25f || bailed) return;
             float worse = Mathf.InverseLerp(0.25f, 1f, w);
 
-            if (!airborne && !grinding && speed > ChaseRunSpeed)
+            if (!airborne && !grinding && speed > 1.5f)
             {
                 squeakTimer -= dt;
                 if (squeakTimer <= 0f)
@@ -4744,7 +4744,7 @@ namespace CWSkate
             {
                 // Creaks come every 9 s down to every 2.5 s; above 60% wear they are logged as
                 // worn-board activity.
-                creakTimer = Mathf.Lerp(9f, KickturnMaxSpeed, worse) * Random.Range(0.6f, 1.4f);
+                creakTimer = Mathf.Lerp(9f, 2.5f, worse) * Random.Range(0.6f, 1.4f);
                 if (!airborne)
                 {
                     Play(SkateSounds.Creak, Mathf.Lerp(0.25f, 0.7f, worse));
