@@ -8,7 +8,7 @@ namespace CWSkate
     /// </summary>
     internal class BoardVisual : MonoBehaviour
     {
-        public const float WheelBase = 0.069f;
+        public const float WheelDrop = 0.069f;
 
         public Transform model;
         [SerializeField] private MeshRenderer deckRenderer;
@@ -146,14 +146,14 @@ namespace CWSkate
         {
             if (flags == upgrades) return;
             upgrades = flags;
-            var wheelMat = (flags & 1) != 0 ? SkateArt.WheelSpeed :
-                (flags & 2) != 0 ? SkateArt.WheelSoft : SkateArt.Wheel;
+            var wheelMat = (flags & BoardUpgrades.SpeedWheels) != 0 ? SkateArt.WheelSpeed :
+                (flags & BoardUpgrades.SoftWheels) != 0 ? SkateArt.WheelSoft : SkateArt.Wheel;
             if (wheelRenderers != null)
                 foreach (var w in wheelRenderers)
                     if (w != null) w.sharedMaterial = wheelMat;
-            if (rocketModel != null) rocketModel.SetActive((flags & 8) != 0);
+            if (rocketModel != null) rocketModel.SetActive((flags & BoardUpgrades.Rocket) != 0);
             // The edge is stored so that a later ApplySkin keeps the upgraded edge material.
-            edge = (flags & 4) != 0 ? SkateArt.Maple : SkateArt.Wood;
+            edge = (flags & BoardUpgrades.MapleDeck) != 0 ? SkateArt.Maple : SkateArt.Wood;
             if (deckRenderer != null)
             {
                 var m = deckRenderer.sharedMaterials;

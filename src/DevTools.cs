@@ -107,7 +107,7 @@ namespace CWSkate
         {
             var data = BoardWear.LocalData();
             if (data == null) { Say("Нет доски в инвентаре", "No board in your inventory", true); return; }
-            BoardUpgrades.SetFuel(data, 100);
+            BoardUpgrades.SetFuel(data, BoardUpgrades.FullTank);
         }
 
         public static void ClearParts()

@@ -43,7 +43,7 @@ namespace CWSkate
             if (p == null) return false;
             if (p.IsLocal) return SkateController.Local != null && SkateController.Local.player == p && SkateController.Local.Riding;
             // Remote players are judged by the NetSync state instead of the local controller.
-            return NetSync.GetState(p) == 2;
+            return NetSync.GetState(p) == NetSync.StateRiding;
         }
 
         // клавиша эмоции на доске: заблокированную не запускаем и показываем подсказку

@@ -278,9 +278,9 @@ internal static class NetSync
             if (e.CustomData is not object[] d || d.Length < 1) return;
             // Events not tied to a player's view.
             if (e.Code == EvMock) { if (d.Length == 1 && d[0] is int monster) Mockery.StartFromNetwork(monster); return; }
-            // 29 bounds the byte before the enum cast. The fourth element (power) is optional and
+            // Kaboom, the last kind, bounds the byte before the enum cast. The fourth element (power) is optional and
             // defaults to 1.
-            if (e.Code == EvActivity) { if (d.Length >= 3 && d[0] is byte ak && d[1] is int ac && d[2] is string at && ak <= 29)
+            if (e.Code == EvActivity) { if (d.Length >= 3 && d[0] is byte ak && d[1] is int ac && d[2] is string at && ak <= (int)SkateAct.Kaboom)
                     SkateActivity.Record(e.Sender, (SkateAct)ak, ac, at, d.Length > 3 && d[3] is float ap ? ap : 1f); return; }
             // Remote power is clamped to 0.3–3 before it drives effects.
             if (e.Code == EvBoom) { if (d.Length >= 2 && d[0] is UnityEngine.Vector3 bp && d[1] is float bw) Boom.Effects(bp, UnityEngine.Mathf.Clamp(bw, 0.3f, 3f)); return; }

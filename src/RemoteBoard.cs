@@ -9,12 +9,12 @@ namespace CWSkate
     // Visual board for a remote rider.
     internal class RemoteBoard : MonoBehaviour
     {
-        private const int StateOff = 0;
-        private const int StateRiding = 2;
+        private const int StateOff = NetSync.StateNone;
+        private const int StateRiding = NetSync.StateRiding;
         /// <summary>
         /// Bit in the upgrades mask that picks the RideToHell skin over the per-actor skin.
         /// </summary>
-        private const int RideToHellUpgrade = 32;
+        private const int RideToHellUpgrade = BoardUpgrades.ProBoard;
 
         private Player player;
         private BoardVisual board;
@@ -214,7 +214,7 @@ namespace CWSkate
             if (Physics.Raycast(p + Vector3.up * 0.30f, Vector3.down, out var floor, 2.5f,
                     HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainMap), QueryTriggerInteraction.Ignore))
             {
-                p.y = floor.point.y + 0.069f * bs;
+                p.y = floor.point.y + BoardVisual.WheelDrop * bs;
                 hippieUp = Vector3.Slerp(hippieUp, floor.normal, dt * 12f);
             }
             else p.y -= 4f * dt;
@@ -454,7 +454,7 @@ namespace CWSkate
             if (g && Physics.Raycast(hip, Vector3.down, out var floor, 2.2f,
                     HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainMap), QueryTriggerInteraction.Ignore))
             {
-                target = floor.point + floor.normal * (0.069f * bs);
+                target = floor.point + floor.normal * (BoardVisual.WheelDrop * bs);
                 floorN = floor.normal;
                 feetOffset = Mathf.Clamp(Mathf.Lerp(feetOffset, feet.y - target.y, dt * 5f), 0.02f, 0.4f);
             }

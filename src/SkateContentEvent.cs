@@ -268,7 +268,7 @@ namespace CWSkate
                 // NetSync reports.
                 if (p.IsLocal)
                     return SkateController.Local != null && SkateController.Local.Riding;
-                return NetSync.GetState(p) == 2;
+                return NetSync.GetState(p) == NetSync.StateRiding;
             }
         }
 

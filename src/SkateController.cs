@@ -482,10 +482,10 @@ namespace CWSkate
             get
             {
                 if (Owns && !Riding && SkateItem.HoldingBoard(player))
-                    return 0;
+                    return NetSync.StateNone;
                 if (!Owns)
-                    return 0;
-                return Riding ? 2 : 1;
+                    return NetSync.StateNone;
+                return Riding ? NetSync.StateRiding : NetSync.StateBack;
             }
         }
 
@@ -518,7 +518,7 @@ namespace CWSkate
             board.SetRocketFlame(rocketOn && active);
             trails.Tick(SkatePlugin.ShowWheelTrails.Value && active && !airborne
                 && !grinding && !wallriding && !monsterGrinding && !hippie && speed > 2f,
-                Aura.RankColor(Progress.Aura), dt, BoardUpgrades.Has(32));
+                Aura.RankColor(Progress.Aura), dt, BoardUpgrades.Has(BoardUpgrades.ProBoard));
             // Spark rate: 70 for a 50-50 or 25 for a slide, times speed / 6 kept to 0.4..1.6. A
             // 50-50 at 6 m/s gives 70.
             sparks.Set(SkatePlugin.ShowGrindSparks.Value && active && grinding,
@@ -621,7 +621,7 @@ namespace CWSkate
             // Saved before being raised to 3.2 s, so ordinary airs don't ragdoll the rider.
             oldFallThreshold = PlayerRagdoll.RagdollIfFellForLongerThan;
             PlayerRagdoll.RagdollIfFellForLongerThan = 3.2f;
-            NetSync.SetState(2, false);
+            NetSync.SetState(NetSync.StateRiding, false);
             StartTutorialIfFirst();
             rollSrc.Play(); grindSrc.Play(); rocketSrc.Play();
             // Logged once per session, across every controller.
@@ -1206,7 +1206,7 @@ namespace CWSkate
 
             EnsureBoard();
             board.gameObject.SetActive(true);
-            board.ApplySkin(BoardUpgrades.Has(32) ? Skins.RideToHell : Skins.Local);
+            board.ApplySkin(BoardUpgrades.Has(BoardUpgrades.ProBoard) ? Skins.RideToHell : Skins.Local);
             board.ApplyUpgrades(BoardUpgrades.Local);
             float dt = Time.deltaTime;
             UpdateFx(dt);
@@ -2931,7 +2931,7 @@ namespace CWSkate
                 // The wall board sits where the feet meet the wall plane, pushed out by its
                 // thickness.
                 Vector3 onWall = feet - wallNormal * Vector3.Dot(feet - wallPoint, wallNormal);
-                board.Place(onWall + wallNormal * (0.069f * size),
+                board.Place(onWall + wallNormal * (BoardVisual.WheelDrop * size),
                     Quaternion.LookRotation(wallAlong, wallNormal), Quaternion.identity,
                     Vector3.zero);
                 return;
@@ -2943,7 +2943,7 @@ namespace CWSkate
             // to the feet, kept to 2..40 cm.
             if (!airborne && terrainGround && groundHit.distance < standHipHeight + 0.4f)
             {
-                pos = groundHit.point + groundHit.normal * (0.069f * size);
+                pos = groundHit.point + groundHit.normal * (BoardVisual.WheelDrop * size);
                 boardNormal = groundHit.normal;
                 feetOffset = Mathf.Clamp(Mathf.Lerp(feetOffset, feet.y - pos.y, dt * 5f), 0.02f, 0.4f);
             }
@@ -2975,14 +2975,14 @@ namespace CWSkate
                 Quaternion mt = Quaternion.Euler(-14f * manualBlend, 0f, 0f);
                 // The manual turns about the tail, 21.5 cm back, so the tail stays on the ground;
                 // the nose manual uses the nose.
-                Vector3 pivot = new Vector3(0f, -0.069f, -0.215f);
+                Vector3 pivot = new Vector3(0f, -BoardVisual.WheelDrop, -0.215f);
                 extra += pivot - mt * pivot;
                 tilt = mt * tilt;
             }
             if (noseBlend > 0f)
             {
                 Quaternion mt = Quaternion.Euler(14f * noseBlend, 0f, 0f);
-                Vector3 pivot = new Vector3(0f, -0.069f, 0.215f);
+                Vector3 pivot = new Vector3(0f, -BoardVisual.WheelDrop, 0.215f);
                 extra += pivot - mt * pivot;
                 tilt = mt * tilt;
             }
@@ -3534,7 +3534,7 @@ namespace CWSkate
             if (Physics.Raycast(pos + Vector3.up * 0.3f, Vector3.down, out RaycastHit ground, 2.5f, TerrainMask,
                     QueryTriggerInteraction.Ignore))
             {
-                pos.y = ground.point.y + 0.069f * size;
+                pos.y = ground.point.y + BoardVisual.WheelDrop * size;
                 hippieUp = Vector3.Slerp(hippieUp, ground.normal, dt * 12f);
             }
             else
@@ -3710,7 +3710,7 @@ namespace CWSkate
         // ------------------------------------------------------------------
         // rocket
         // ------------------------------------------------------------------
-        public bool HasRocket => BoardUpgrades.Has(8);
+        public bool HasRocket => BoardUpgrades.Has(BoardUpgrades.Rocket);
         public bool RocketOn => rocketOn;
         public int RocketFuel => BoardUpgrades.LocalFuel;
         /// <summary>
@@ -3826,7 +3826,7 @@ namespace CWSkate
             if (!SkatePlugin.RocketCanExplode.Value || !HasRocket || Random.value > 0.5f) return;
             ItemInstanceData data = BoardWear.LocalData();
             if (data == null) return;
-            BoardUpgrades.Set(data, BoardUpgrades.Of(data) & ~8);
+            BoardUpgrades.Set(data, BoardUpgrades.Of(data) & ~BoardUpgrades.Rocket);
             BoardUpgrades.SetFuel(data, 0);
             Vector3 pos = board != null ? board.model.position : Hip().position;
             SkateHUD.Popup(Lang.T("РАКЕТА ВЗОРВАЛАСЬ!", "THE ROCKET BLEW UP!"), new Color(1f, 0.45f, 0.1f), 3f, small: false);
@@ -4128,7 +4128,7 @@ namespace CWSkate
             if (!isTrain || front == null || front.ai) return 1f;
             RemoteBoard remote = front.GetComponent<RemoteBoard>();
             if (remote != null && remote.Holding) return 1.5f;
-            if (NetSync.GetState(front) != 2) return 1f;
+            if (NetSync.GetState(front) != NetSync.StateRiding) return 1f;
             return 1.2f;
         }
 
@@ -4461,7 +4461,7 @@ namespace CWSkate
                 wallNormal);
             // Keeps the feet one board thickness plus 5 cm from the wall, with gain 9 capped at 5
             // m/s.
-            float target = 0.069f * SkatePlugin.RideBoardScale.Value + 0.05f;
+            float target = BoardVisual.WheelDrop * SkatePlugin.RideBoardScale.Value + 0.05f;
             Vector3 stick = Vector3.ClampMagnitude(wallNormal * ((target - gap) * 9f), 5f);
             Vector3 want = wallAlong * speed + Vector3.up * wallVy + stick;
             // Gain 12 on the velocity error, capped at 300, with drag added back.

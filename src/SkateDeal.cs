@@ -202,9 +202,9 @@ namespace CWSkate
         protected override string Email { get { return "deals@ridetohell.sk"; } }
         protected override string IconName { get { return "ride_to_hell_board"; } }
         /// <summary>
-        /// Persistent item id of the gifted board, kept exactly as is.
+        /// Persistent item id of the gifted board.
         /// </summary>
-        protected override List<string> Gifts { get { return new List<string> { "8d2f5a1c-7b3e-4c9d-a6f1-2e4b8c0d9f17" }; } }
+        protected override List<string> Gifts { get { return new List<string> { SkateItem.ProPersistentId }; } }
         protected override string TitleRu { get { return "ХОЧЕШЬ КАТАТЬ ЗА НАС?"; } }
         protected override string TitleEn { get { return "WANNA RIDE FOR US?"; } }
         protected override string DescRu { get { return "Сними {0} скейт-трюков на нашей про-доске Ride to Hell. Покажи Старому миру, как катаются настоящие райдеры!"; } }
@@ -282,9 +282,9 @@ namespace CWSkate
         protected override string Email { get { return "claims@bailinsurance.co"; } }
         protected override string IconName { get { return "insurance_policy"; } }
         /// <summary>
-        /// Persistent item id of the gifted policy, kept exactly as is.
+        /// Persistent item id of the gifted policy.
         /// </summary>
-        protected override List<string> Gifts { get { return new List<string> { "4f7c1e9a-2d6b-4a8e-b3f5-9c0e1d2a7b63" }; } }
+        protected override List<string> Gifts { get { return new List<string> { SponsorItems.PolicyId }; } }
         protected override string TitleRu { get { return "МЫ СТРАХУЕМ НЕСТРАХУЕМОЕ"; } }
         protected override string TitleEn { get { return "WE INSURE THE UNINSURABLE"; } }
         protected override string DescRu { get { return "Нам нужны падения для рекламы. Сними {0} падений со скейта. Высылаем полис: если ты умрёшь, он один раз тебя спасёт (держи его в инвентаре)."; } }

@@ -91,7 +91,7 @@ namespace CWSkate
         {
             SetName(Item, Lang.T("Скейтборд", ItemName));
             SetName(ProItem, Lang.T("Доска Ride to Hell", ProName));
-            SetName(SponsorItems.Policy, Lang.T("Страховой полис", "Insurance Policy"));
+            SetName(SponsorItems.Policy, Lang.T("Страховой полис", SponsorItems.PolicyName));
             foreach (var d in SkateParts.Defs)
                 SetName(d.Item, d.Name);
         }
@@ -213,7 +213,7 @@ namespace CWSkate
             {
                 if (IsPro(__instance)) { __result = Lang.T("Доска Ride to Hell", ProName); return false; }
                 if (Is(__instance)) { __result = Lang.T("Скейтборд", ItemName); return false; }
-                if (SponsorItems.IsPolicy(__instance)) { __result = Lang.T("Страховой полис", "Insurance Policy"); return false; }
+                if (SponsorItems.IsPolicy(__instance)) { __result = Lang.T("Страховой полис", SponsorItems.PolicyName); return false; }
 
                 var def = SkateParts.DefOf(__instance);
                 if (def != null) { __result = def.Name; return false; }

@@ -22,19 +22,19 @@ namespace CWSkate
         /// </summary>
         public static readonly PartDef[] Defs = new PartDef[]
         {
-            new PartDef { Flag = 1, PersistentId = "7e1c2a90-5b3d-4c8e-a1f2-0d9e8b7c6a51",
+            new PartDef { Flag = BoardUpgrades.SpeedWheels, PersistentId = "7e1c2a90-5b3d-4c8e-a1f2-0d9e8b7c6a51",
                 NameEn = "Speed Wheels", NameRu = "Скоростные колёса", Price = 35, Kind = PartKind.Wheels,
                 Color = new Color(1f, 0.38f, 0.12f) },
-            new PartDef { Flag = 2, PersistentId = "2b9d4f61-8a7e-4d3c-b5a0-6e1f2c3d4b72",
+            new PartDef { Flag = BoardUpgrades.SoftWheels, PersistentId = "2b9d4f61-8a7e-4d3c-b5a0-6e1f2c3d4b72",
                 NameEn = "Soft Wheels", NameRu = "Мягкие колёса", Price = 25, Kind = PartKind.Wheels,
                 Color = new Color(0.4f, 0.9f, 0.45f) },
-            new PartDef { Flag = 4, PersistentId = "c4e8a1b3-6f2d-4e9a-8c7b-1a5d3f9e2c84",
+            new PartDef { Flag = BoardUpgrades.MapleDeck, PersistentId = "c4e8a1b3-6f2d-4e9a-8c7b-1a5d3f9e2c84",
                 NameEn = "Maple Deck", NameRu = "Кленовая дека", Price = 45, Kind = PartKind.Deck,
                 Color = new Color(0.93f, 0.76f, 0.5f) },
-            new PartDef { Flag = 8, PersistentId = "9a3f6c2e-1d4b-4b7a-9e8f-5c2a7d1e3b95",
+            new PartDef { Flag = BoardUpgrades.Rocket, PersistentId = "9a3f6c2e-1d4b-4b7a-9e8f-5c2a7d1e3b95",
                 NameEn = "Rocket Booster", NameRu = "Ракетный ускоритель", Price = 120, Kind = PartKind.Rocket,
                 Color = new Color(0.9f, 0.15f, 0.12f) },
-            new PartDef { Flag = 16, PersistentId = "e5b2d8f4-3c1a-4f6e-a9d7-8b4c2e6f1a06",
+            new PartDef { Flag = BoardUpgrades.FuelCan, PersistentId = "e5b2d8f4-3c1a-4f6e-a9d7-8b4c2e6f1a06",
                 NameEn = "Rocket Fuel", NameRu = "Ракетное топливо", Price = 10, Kind = PartKind.Fuel,
                 Color = new Color(1f, 0.75f, 0.1f) },
         };
@@ -152,7 +152,7 @@ namespace CWSkate
             if (d.Wheels)
             {
                 // Two wheels on one axle under the deck, lying across the board and protruding on both sides.
-                var tire = d.Flag == 1 ? SkateArt.WheelSpeed : SkateArt.WheelSoft;
+                var tire = d.Flag == BoardUpgrades.SpeedWheels ? SkateArt.WheelSpeed : SkateArt.WheelSoft;
                 Part(model, PrimitiveType.Cylinder, Vector3.zero, new Vector3(0.012f, 0.11f, 0.012f),
                     Quaternion.Euler(0f, 0f, 90f), SkateArt.Metal);
                 foreach (float x in new[] { 0.10f, -0.10f })
@@ -244,14 +244,14 @@ namespace CWSkate
             if (def.Kind == PartKind.Fuel)
             {
                 // Fuel needs the rocket bit (8).
-                if ((flags & 8) == 0)
+                if ((flags & BoardUpgrades.Rocket) == 0)
                 {
                     SkateHUD.Popup(Lang.T("СНАЧАЛА ПОСТАВЬ РАКЕТУ НА ДОСКУ", "PUT A ROCKET ON YOUR BOARD FIRST"),
                         new Color(1f, 0.7f, 0.5f), 2f, small: true);
                     return;
                 }
                 // 100 is a full tank and refuelling always sets exactly 100.
-                if (BoardUpgrades.FuelOf(data) >= 100)
+                if (BoardUpgrades.FuelOf(data) >= BoardUpgrades.FullTank)
                 {
                     SkateHUD.Popup(Lang.T("БАК И ТАК ПОЛНЫЙ", "THE TANK IS ALREADY FULL"),
                         new Color(1f, 0.8f, 0.5f), 1.6f, small: true);
@@ -260,7 +260,7 @@ namespace CWSkate
                 // The item is taken first and the tank filled only if that succeeds. A failed
                 // removal changes nothing.
                 if (!inv.TryRemoveItemFromSlot(sel, out removed)) return;
-                BoardUpgrades.SetFuel(data, 100);
+                BoardUpgrades.SetFuel(data, BoardUpgrades.FullTank);
                 SkateSounds.PlayUi(SkateSounds.Whoosh, 0.6f);
                 SkateHUD.Popup(Lang.T("РАКЕТА ЗАПРАВЛЕНА", "ROCKET REFUELED"), def.Color, 2f);
                 return;
@@ -278,11 +278,11 @@ namespace CWSkate
             // Both wheel bits are cleared, so at most one wheel set is ever on the board. The old
             // set is the bit that was there. If both bits were set, old would be 3, DefOf(3) would
             // find nothing, and nothing would drop.
-            int old = def.Wheels ? (flags & 3) : 0;
-            if (def.Wheels) flags &= ~3;
+            int old = def.Wheels ? (flags & BoardUpgrades.WheelsMask) : 0;
+            if (def.Wheels) flags &= ~BoardUpgrades.WheelsMask;
             BoardUpgrades.Set(data, flags | flag);
             // A rocket arrives with a full tank.
-            if (def.Kind == PartKind.Rocket) BoardUpgrades.SetFuel(data, 100);
+            if (def.Kind == PartKind.Rocket) BoardUpgrades.SetFuel(data, BoardUpgrades.FullTank);
 
             var oldDef = old != 0 ? DefOf(old) : null;
             if (oldDef != null && oldDef.Item != null)
@@ -340,7 +340,7 @@ namespace CWSkate
         private void OnCollisionEnter(Collision c)
         {
             // Only the host decides, and only once the part has been enabled for a few seconds.
-            if (flag != 8 && flag != 16) return;
+            if (flag != BoardUpgrades.Rocket && flag != BoardUpgrades.FuelCan) return;
             // There is a 3-second grace period after enabling, and the impact must be at least 7.5
             // in relative speed.
             if (!PhotonNetwork.IsMasterClient || Time.time - enabledAt < 3f) return;

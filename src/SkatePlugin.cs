@@ -8,8 +8,8 @@ using Photon.Pun;
 
 namespace CWSkate
 {
-    [ContentWarningPlugin("com.zalvirix.cwskate", "1.0.0", false)]
-    [BepInPlugin("com.zalvirix.cwskate", "CW Skate", "1.0.0")]
+    [ContentWarningPlugin(Guid, Version, false)]
+    [BepInPlugin(Guid, "CW Skate", Version)]
     public class SkatePlugin : BaseUnityPlugin
     {
         public const string Guid = "com.zalvirix.cwskate";

@@ -19,14 +19,14 @@ namespace CWSkate
         {
             var wt = board.gameObject.AddComponent<WheelTrails>();
             var list = new System.Collections.Generic.List<TrailRenderer>();
-            // The wheels sit at ±0.087 across and ±0.215 along; WheelBase is the drop from the
+            // The wheels sit at ±0.087 across and ±0.215 along; WheelDrop is the drop from the
             // deck's centre to the bottom of a wheel.
             foreach (float fz in new[] { 0.215f, -0.215f })
                 foreach (float fx in new[] { 0.087f, -0.087f })
                 {
                     var go = new GameObject("CWSkate_WheelTrail");
                     go.transform.SetParent(board.model, false);
-                    go.transform.localPosition = new Vector3(fx, -BoardVisual.WheelBase + 0.004f, fz);
+                    go.transform.localPosition = new Vector3(fx, -BoardVisual.WheelDrop + 0.004f, fz);
                     var tr = go.AddComponent<TrailRenderer>();
                     tr.sharedMaterial = Mat();
                     tr.time = 0.45f;
