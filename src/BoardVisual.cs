@@ -112,7 +112,7 @@ namespace CWSkate
             if (flame == null) return;
             // Repeated off calls return early. On calls run every time, so the core's length and
             // width are re-randomized on each call.
-            if (!on && flameOn == false) return;
+            if (!on && !flameOn) return;
             flameOn = on;
             // Low performance mode cuts the flame rate from 220 to 90 and turns smoke off.
             var fe = flame.emission; fe.rateOverTime = on ? (Perf.Low ? 90f : 220f) : 0f;
@@ -275,7 +275,7 @@ namespace CWSkate
             flyTime += Time.deltaTime;
             // Below y = -150 the board is frozen as kinematic; the isKinematic check makes this
             // happen once.
-            if (OutOfWorld && flyRig.isKinematic == false)
+            if (OutOfWorld && !flyRig.isKinematic)
             {
                 flyRig.linearVelocity = Vector3.zero;
                 flyRig.isKinematic = true;

@@ -807,8 +807,8 @@ namespace CWSkate
             if (!canTrick) jumpDown = jumpUp = false;
             // The local keeps last frame's sprint for the edge test, since the field is
             // overwritten on the next line.
-            bool prevSprint = this.prevSprint;
-            this.prevSprint = rawSprint;
+            bool wasSprinting = prevSprint;
+            prevSprint = rawSprint;
 
             if (monsterGrinding)
             {
@@ -836,14 +836,14 @@ namespace CWSkate
             {
                 // The ollie is the way off the ground: a quick jump on the
                 // board, a hippie jump going over something, or a boneless.
-                bool quickSpot = jumpDown && rawMove.y < -0.5f && !rawCrouch
+                bool hippieSpot = jumpDown && rawMove.y < -0.5f && !rawCrouch
                     && speed > 2f && player.data.sinceGrounded < 0.15f && !pendingOllie;
                 // Jump with crouch held, within 0.15 s of ground, is a boneless.
                 bool bonelessSpot = jumpDown && rawCrouch
                     && player.data.sinceGrounded < 0.15f && !pendingBoneless;
                 // Jump while holding back at over 2 m/s is a hippie jump: the rider pops and the
                 // board rolls on under them.
-                if (quickSpot && canTrick)
+                if (hippieSpot && canTrick)
                 {
                     pendingOllie = pendingHippie = true;
                     charging = false;
@@ -926,7 +926,7 @@ namespace CWSkate
 
                 // Sprint is a revert: spin around while rolling along the tail /
                 // nose. The board spins under you, you don't turn the corner.
-                bool wantRevert = rawSprint && !prevSprint;
+                bool wantRevert = rawSprint && !wasSprinting;
                 revertCooldown -= dt;
                 if (wantRevert && canTrick && speed > 1f && !manual && !kickturning
                     && revertCooldown <= 0f && sinceLanded < 0.7f)
@@ -975,7 +975,7 @@ namespace CWSkate
                 }
 
                 // Grabs: hold sprint and pick one with the movement keys.
-                if (rawSprint && canTrick && flip == Flip.None && salto == 0 && hippie == false)
+                if (rawSprint && canTrick && flip == Flip.None && salto == 0 && !hippie)
                 {
                     // Grab map: crouch+forward Crail, crouch+back Stalefish, forward Nosegrab,
                     // back Tailgrab, crouch Melon, otherwise Indy.
@@ -1325,15 +1325,15 @@ namespace CWSkate
             bool stood = soRig && !onPlayer && (trampUnder != null || under.rigidbody.isKinematic || under.rigidbody.mass > 40f
                     || Owner<StandableRig>.Of(under.collider) != null);
             // Only a forgiving object counts while we're coming down.
-            bool stoolDrop = stood && (!airborne || (v.y <= 0.5f && airTime > 0.12f));
+            bool propGround = stood && (!airborne || (v.y <= 0.5f && airTime > 0.12f));
             // Static ground the game missed but within 0.3 m below standing height keeps the board
             // grounded over small gaps and seams.
             bool probeGround = !airborne && below && under.rigidbody == null
                 && under.distance <= standHipHeight + 0.3f;
-            bool ground = wasGrounded || stoolDrop || probeGround;
+            bool ground = wasGrounded || propGround || probeGround;
             // Spring to standing height. For example, being 5 cm low asks for 0.5 m/s up, matched
             // with gain 20; v.y * comp adds back the drag.
-            if (stoolDrop)
+            if (propGround)
             {
                 // Hold the body at standing height on it.
                 float top = under.point.y + standHipHeight;
@@ -1382,7 +1382,7 @@ namespace CWSkate
                 }
                 // The 0.12 s delay stops the takeoff step, when the game may still report
                 // grounded, from counting as a landing.
-                if ((wasGrounded || (stoolDrop && v.y <= 0.5f)) && airTime > 0.12f)
+                if ((wasGrounded || (propGround && v.y <= 0.5f)) && airTime > 0.12f)
                 {
                     Land();
                     // Land can end in a bail for a bad landing or a snapped board; nothing below
@@ -1439,7 +1439,7 @@ namespace CWSkate
                 GroundFixed(hip, v, flat, comp, dt, ground, soft ? under.point : hip.position - Vector3.up * standHipHeight);
                 // Grounded only by our probe: gravity stays on so the body settles onto the ground
                 // instead of floating.
-                if (probeGround && !wasGrounded && !stoolDrop)
+                if (probeGround && !wasGrounded && !propGround)
                 {
                     // Held up only by our own probe: keep the pull on.
                     AddToAllRigs(Vector3.down * DevTools.AirGravity);
@@ -1540,7 +1540,7 @@ namespace CWSkate
         private bool CheckMonster(Vector3 hipPos, Vector3 flat)
         {
             // The rider's own mount is skipped entirely.
-            if ((monsterGrinding)) return false;   // sitting on one is the point
+            if (monsterGrinding) return false;   // sitting on one is the point
             if (!Bails) return false;
             Vector3 vel = airborne ? airVel : flat;
             float spd = new Vector3(vel.x, 0f, vel.z).magnitude;
@@ -1769,12 +1769,12 @@ namespace CWSkate
                     // A bail needs speed above WallBailSpeed plus 5, 2.5 or 1 by difficulty. It
                     // also needs a visible wall ahead and 0.3 s since the last grind.
                     if (Bails && airVel.magnitude > SkatePlugin.WallBailSpeed.Value + ByDifficulty(5f, 2.5f, 1f)
-                        && sinceGrind > 0.3f && AirWallAhead(Hip(), out RaycastHit wh) == 2)
+                        && sinceGrind > 0.3f && AirWallAhead(Hip(), out RaycastHit wallHit) == 2)
                     {
                         // A wallride is tried first at a lower 2 m/s minimum, so flying into a
                         // wall at an angle rides it instead.
                         if (TryStartWallride(Hip(), v, 2f)) return;
-                        LogCrash("mid-air", wh);
+                        LogCrash("mid-air", wallHit);
                         Bail(Lang.T("ВЛЕТЕЛ В СТЕНУ", "HIT A WALL MID-AIR"), wall: true);
                         return;
                     }
@@ -2488,13 +2488,13 @@ namespace CWSkate
                 return;
             }
             // When the surface at the next point isn't found, height stays level.
-            float np = SurfaceAt(next, railPoint.y, out float np2) ? np2 : railPoint.y;
+            float nextY = SurfaceAt(next, railPoint.y, out float surfaceY) ? surfaceY : railPoint.y;
             // Positive when going down. Speed gains drop * 9.81 * 0.6 / speed, so a 2 cm drop at 5
             // m/s adds about 0.024 m/s.
-            float slope = railPoint.y - np;
+            float slope = railPoint.y - nextY;
             // Downhill speeds up along the line, uphill slows it.
             speed += slope * 9.81f * 0.6f / Mathf.Max(speed, 1f);
-            railPoint = new Vector3(next.x, np, next.z);
+            railPoint = new Vector3(next.x, nextY, next.z);
 
             // Hold the rider on top of the rail, moving with it.
             Vector3 want = railPoint + Vector3.up * standHipHeight;
@@ -2603,8 +2603,7 @@ namespace CWSkate
             long before = Progress.Aura;
             long after = before + pts;
             Progress.Aura = after;
-            var ptsCol = new Color(1f, 0.85f, 0.3f);
-            SkateHUD.Popup("+" + pts.ToString("N0") + Lang.T(" АУРЫ", " AURA"), ptsCol, 2.2f);
+            SkateHUD.Popup("+" + pts.ToString("N0") + Lang.T(" АУРЫ", " AURA"), new Color(1f, 0.85f, 0.3f), 2.2f);
             if (pts > Progress.BestCombo)
             {
                 Progress.BestCombo = pts;
@@ -2914,8 +2913,7 @@ namespace CWSkate
                 // chatter.
                 Vector3 gpos = railPoint + Vector3.up * ((grindSlide ? 0.012f : 0.047f) * size);
                 boardUp = Vector3.Slerp(boardUp, Vector3.up, dt * 12f);
-                float grindYaw = bodyYaw;
-                board.Place(gpos, Quaternion.LookRotation(YawDir(grindYaw), Vector3.up),
+                board.Place(gpos, Quaternion.LookRotation(YawDir(bodyYaw), Vector3.up),
                     Quaternion.Euler(0f, 0f, Mathf.Sin(Time.time * 23f) * 1.5f), Vector3.zero);
                 return;
             }
@@ -3021,10 +3019,10 @@ namespace CWSkate
             if (saltoWeld > 0f)
             {
                 if (SaltoAssist.WeldBoard(rag, SkatePlugin.GoofyStance.Value,
-                        SaltoRotation() * YawDir(bodyYaw), feetOffset, out var opos, out var orot))
+                        SaltoRotation() * YawDir(bodyYaw), feetOffset, out var weldPos, out var weldRot))
                 {
-                    pos = Vector3.Lerp(pos, opos, saltoWeld);
-                    rot = Quaternion.Slerp(rot, orot, saltoWeld);
+                    pos = Vector3.Lerp(pos, weldPos, saltoWeld);
+                    rot = Quaternion.Slerp(rot, weldRot, saltoWeld);
                 }
             }
 
@@ -3066,8 +3064,8 @@ namespace CWSkate
             float baseVol = SkatePlugin.Volume.Value * SoundMul;
 
             float rollTarget = 0f;
-            bool faceDown = !bailed && !player.Ragdoll();
-            if (!airborne && faceDown && !grinding)
+            bool upright = !bailed && !player.Ragdoll();
+            if (!airborne && upright && !grinding)
             {
                 // Rolling is loudest at 10 m/s and up, 1.4x in a slide, and silent in the air, on
                 // a rail or when fallen.
@@ -3078,13 +3076,13 @@ namespace CWSkate
             // Pitch rises with speed: 1.25 at 9 m/s, plus 0.3 in a slide.
             rollSrc.pitch = 0.75f + speed / 18f + (sliding ? 0.3f : 0f);
 
-            float grindTarget = grinding && faceDown ? 0.35f : 0f;
+            float grindTarget = grinding && upright ? 0.35f : 0f;
             grindVol = Mathf.MoveTowards(grindVol, grindTarget, dt * 6f);
             grindSrc.volume = grindVol * baseVol;
             grindSrc.pitch = 0.85f + speed / 25f;
 
             // The rocket has its own engine sound.
-            rocketVol = Mathf.MoveTowards(rocketVol, rocketOn && faceDown ? 1f : 0f,
+            rocketVol = Mathf.MoveTowards(rocketVol, rocketOn && upright ? 1f : 0f,
                 dt * (rocketOn ? 8f : 3f));
             rocketSrc.volume = rocketVol * 0.55f * baseVol;
             // Rocket pitch stops rising at 40 m/s.
@@ -3413,14 +3411,14 @@ namespace CWSkate
         private void PinFeet(PlayerRagdoll rag, Vector3 hipVel)
         {
             if (!FeetOnDeck) return;
-            bool goofy = !SkatePlugin.GoofyStance.Value;   // skater's right foot leads
-            Pin(rag.GetBodypart(goofy ? BodypartType.Foot_L : BodypartType.Foot_R),
+            bool regular = !SkatePlugin.GoofyStance.Value;   // the left foot leads
+            Pin(rag.GetBodypart(regular ? BodypartType.Foot_L : BodypartType.Foot_R),
                 DeckFootSpot(true), hipVel);
             Transform body = player.refs.animatorTransform;
             Vector3 back = kickT >= 0f && kickT < 1f && body != null
                 ? GrabPose.KickFootSpot(board.model, body.forward, kickT)
                 : DeckFootSpot(false);
-            Pin(rag.GetBodypart(goofy ? BodypartType.Foot_R : BodypartType.Foot_L),
+            Pin(rag.GetBodypart(regular ? BodypartType.Foot_R : BodypartType.Foot_L),
                 back, hipVel);
         }
 
@@ -4076,8 +4074,7 @@ namespace CWSkate
                     Consider(p);
             }
 
-            bool isTrain = wantTrain;
-            if (isTrain)
+            if (wantTrain)
             {
                 best = trainBest;
                 bestHip = trainHip;
@@ -4099,25 +4096,25 @@ namespace CWSkate
             }
 
             skitching = true;
-            train = isTrain;
+            train = wantTrain;
             skitchTarget = best;
             skitchHip = bestHip;
             skitchTime = 0f;
             // A train holds a fixed 0.85 m gap; a skitch keeps the distance it grabbed at, within
             // 0.9..1.6 m.
-            skitchLen = isTrain ? TrainGap : Mathf.Clamp(bestD, 0.9f, 1.6f);
+            skitchLen = wantTrain ? TrainGap : Mathf.Clamp(bestD, 0.9f, 1.6f);
             if (manual) EndManual();
             if (sliding) EndSlide();
             Vector3 side = YawDir(bodyYaw + StanceOffset + 90f);
             // The hand on the target's side reaches out.
             skitchHand = Vector3.Dot(bestHip.rig.position - me, side) > 0f ? BodypartType.Hand_R : BodypartType.Hand_L;
             Play(SkateSounds.Whoosh, 0.5f);
-            string name = SkitchTrickName(best.ai, isTrain);
+            string name = SkitchTrickName(best.ai, wantTrain);
             SkateHUD.Popup(name.ToUpperInvariant() + "!", new Color(0.6f, 0.9f, 1f), 1.4f, small: true);
-            SkateActivity.Local(isTrain ? SkateAct.Train : SkateAct.Skitch, combo.Count, name,
-                (best.ai ? 1.8f : 1f) * TrainChainBonus(best, isTrain));
+            SkateActivity.Local(wantTrain ? SkateAct.Train : SkateAct.Skitch, combo.Count, name,
+                (best.ai ? 1.8f : 1f) * TrainChainBonus(best, wantTrain));
             if (best.refs.view != null)
-                NetSync.SendSkitch(player, best.refs.view.ViewID, skitchHand == BodypartType.Hand_R, isTrain);
+                NetSync.SendSkitch(player, best.refs.view.ViewID, skitchHand == BodypartType.Hand_R, wantTrain);
         }
 
         // A longer train counts for more.
@@ -4773,9 +4770,8 @@ namespace CWSkate
             // The deck starts to wobble below 30% health and is at full wobble at 0.
             float worn = Mathf.InverseLerp(0.3f, 0f, BoardWear.Local);
             if (worn <= 0f || !SkatePlugin.WearEnabled.Value) return Quaternion.identity;
-            float a = worn;
-            return Quaternion.Euler(Mathf.Sin(Time.time * 37f) * a * 1.2f, 0f,
-                Mathf.Sin(Time.time * 29f) * a * 2.5f);
+            return Quaternion.Euler(Mathf.Sin(Time.time * 37f) * worn * 1.2f, 0f,
+                Mathf.Sin(Time.time * 29f) * worn * 2.5f);
         }
     }
 }
