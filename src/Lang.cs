@@ -229,10 +229,10 @@ namespace CWSkate
         private static string DescIn(BepInEx.Configuration.ConfigEntryBase e, Lng l)
         {
             // The original (Russian) text is the one the entry was created with
-            string en = RuDesc.TryGetValue(e, out var c) ? c : e.Description.Description;
+            string original = RuDesc.TryGetValue(e, out var c) ? c : e.Description.Description;
             // Before the first Tick pass RuDesc is empty, but the description has not been
-            // overwritten yet either. So en is the original text in both cases.
-            if (l == Lng.Ru) return en;
+            // overwritten yet either. So it is the original text in both cases.
+            if (l == Lng.Ru) return original;
             // The lookup uses the key name alone, not the section, so two entries with the same
             // key in different sections get the same text. An entry missing from every table shows
             // its Russian original.
@@ -240,7 +240,7 @@ namespace CWSkate
             string t;
             if (l == Lng.Fr && DescFr.TryGetValue(key, out t)) return t;
             if (l == Lng.Zh && DescZh.TryGetValue(key, out t)) return t;
-            return DescEn.TryGetValue(key, out t) ? t : en;
+            return DescEn.TryGetValue(key, out t) ? t : original;
         }
 
         // The VALUE of a list in the menu's language
@@ -272,11 +272,11 @@ namespace CWSkate
             try { SkateItem.ApplyNames(); } catch { }
             // The language is compared as an int so that written can hold -1 for nothing written
             // yet.
-            Lng now = Cur; int nn = (int)now;
+            Lng now = Cur; int nowValue = (int)now;
             // If the language is unchanged since the last pass there is nothing to rewrite, so the
             // file is saved only when the language actually changes. With Auto this includes the
             // game switching its own menu language.
-            if (nn == written) return;
+            if (nowValue == written) return;
             // A failure still records the language in the catch below. A broken pass is therefore
             // reported once per language change instead of every second.
             try
@@ -305,9 +305,9 @@ namespace CWSkate
                 // value, so the file is saved with English text. Starting in French saves on the
                 // very first pass.
                 if (written != -1 || now != Lng.Ru) SkatePlugin.Cfg.Save(); // don't touch the file at Russian start
-                written = nn;
+                written = nowValue;
             }
-            catch (Exception err) { written = nn; SkatePlugin.Log.LogWarning("Config language: " + err.Message); }
+            catch (Exception err) { written = nowValue; SkatePlugin.Log.LogWarning("Config language: " + err.Message); }
         }
 
         /// <summary>

@@ -116,7 +116,7 @@ internal static class SettingsMenu
             buttonStyle = new GUIStyle(GUI.skin.button);
             buttonStyle.normal.background = btnTex; buttonStyle.hover.background = tabTex;
             buttonStyle.normal.textColor = Color.white; buttonStyle.hover.textColor = Color.white;
-            tabStyle = new GUIStyle(buttonStyle) { };
+            tabStyle = new GUIStyle(buttonStyle);
             tabStyle.normal.background = tabTex;
             tabOnStyle = new GUIStyle(buttonStyle);
             tabOnStyle.normal.background = tabOnTex; tabOnStyle.hover.background = tabOnTex;
@@ -386,13 +386,13 @@ internal static class SettingsMenu
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
         GUILayout.BeginHorizontal();
-        int row = 0;
+        int buttons = 0;
         foreach (var p in SkateParts.Defs)
         {
             if (DevButton(p.NameRu, p.NameEn, s)) DevTools.Give(p.Item);
             // After every third button the row is closed and a new one opened. The final row is
             // closed after the loop, even if it is empty.
-            if (++row % 3 == 0) { GUILayout.FlexibleSpace(); GUILayout.EndHorizontal(); GUILayout.BeginHorizontal(); }
+            if (++buttons % 3 == 0) { GUILayout.FlexibleSpace(); GUILayout.EndHorizontal(); GUILayout.BeginHorizontal(); }
         }
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
@@ -405,14 +405,14 @@ internal static class SettingsMenu
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
         GUILayout.BeginHorizontal();
-        row = 0;
+        buttons = 0;
         // Названия сделок берём из самих классов (у NetworkDealBase есть DealName).
         devDealNames ??= [.. DevTools.Deals.Select(d => ((NetworkDealBase)Activator.CreateInstance(d)).DealName)];
         for (int i = 0; i < DevTools.Deals.Length; i++)
         {
             if (GUILayout.Button(devDealNames[i], buttonStyle, GUILayout.Width(230 * s), GUILayout.Height(28 * s)))
                 DevTools.StartDeal(DevTools.Deals[i], DevDifficulties[devDifficulty]);
-            if (++row % 3 == 0) { GUILayout.FlexibleSpace(); GUILayout.EndHorizontal(); GUILayout.BeginHorizontal(); }
+            if (++buttons % 3 == 0) { GUILayout.FlexibleSpace(); GUILayout.EndHorizontal(); GUILayout.BeginHorizontal(); }
         }
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();

@@ -209,10 +209,10 @@ namespace CWSkate
                 StringBuilder sb = new StringBuilder();
                 // A separator is added only when something is already written. A live trick with
                 // no banked names therefore starts without a leading " + ".
-                void Live(string name, float bs)
+                void Live(string name, float seconds)
                 {
                     if (sb.Length > 0) sb.Append(" + ");
-                    sb.Append(name).Append(' ').Append(bs.ToString("0.0")).Append('s');
+                    sb.Append(name).Append(' ').Append(seconds.ToString("0.0")).Append('s');
                 }
                 // Only the last 6 trick names are shown. For example, 9 names gives start 3, an
                 // ellipsis prefix, then names 3 to 8.

@@ -40,7 +40,7 @@ namespace CWSkate
         internal static ConfigEntry<bool> SkateContent, ContentBonuses, WearEnabled;
         internal static ConfigEntry<float> WearRate, ContentMultiplier, RideBoardScale;
         internal static ConfigEntry<bool> AuraPerSaveFile, AuraGlow, ShowHUD, ShowSpeed, ShowRanks, ShareRank, ShowChaseHUD, PerformanceMode;
-        internal static ConfigEntry<String> Skin, BlockedEmotes;
+        internal static ConfigEntry<string> Skin, BlockedEmotes;
         internal static ConfigEntry<MenuLanguage> Language, CommentsLanguage;
         internal static ConfigEntry<bool> DevTools, DevShowDebug, DevInfiniteFuel, DevNoWear, DevSuperJump, DevDoubleSpeed, DevLowGravity, DevPerfectLandings;
         internal static ConfigEntry<float> BodySlopeLean;
@@ -55,17 +55,17 @@ namespace CWSkate
         internal static ConfigEntry<long> OldTotalAura, OldBestCombo;
         internal static ConfigEntry<bool> OldOwnsSkateboard;
 
-        private static ConfigDescription D(String text)
+        private static ConfigDescription D(string text)
         {
-            return new ConfigDescription(text, null, Array.Empty<object>());
+            return new ConfigDescription(text, null);
         }
-        private static ConfigDescription D(String text, Single min, Single max)
+        private static ConfigDescription D(string text, float min, float max)
         {
-            return new ConfigDescription(text, new AcceptableValueRange<Single>(min, max), Array.Empty<object>());
+            return new ConfigDescription(text, new AcceptableValueRange<float>(min, max));
         }
-        private static ConfigDescription D(String text, Int32 min, Int32 max)
+        private static ConfigDescription D(string text, int min, int max)
         {
-            return new ConfigDescription(text, new AcceptableValueRange<Int32>(min, max), Array.Empty<object>());
+            return new ConfigDescription(text, new AcceptableValueRange<int>(min, max));
         }
         private void Awake()
         {
@@ -270,20 +270,18 @@ namespace CWSkate
 
             Harmony harmony = new Harmony(Guid);
             Type[] types = AccessTools.GetTypesFromAssembly(typeof(SkatePlugin).Assembly);
-            int i = 0;
-            while (i < types.Length)
+            foreach (Type type in types)
             {
-                try { harmony.CreateClassProcessor(types[i]).Patch(); }
-                catch (Exception ex) { Log.LogError("Patch " + types[i].Name + " failed: " + ex.Message); }
-                i++;
+                try { harmony.CreateClassProcessor(type).Patch(); }
+                catch (Exception ex) { Log.LogError("Patch " + type.Name + " failed: " + ex.Message); }
             }
 
-            GameObject gameObject = new GameObject("CWSkate_Manager");
-            gameObject.hideFlags = HideFlags.HideAndDontSave;
-            UnityEngine.Object.DontDestroyOnLoad(gameObject);
-            gameObject.AddComponent<SkateManager>();
+            GameObject manager = new GameObject("CWSkate_Manager");
+            manager.hideFlags = HideFlags.HideAndDontSave;
+            UnityEngine.Object.DontDestroyOnLoad(manager);
+            manager.AddComponent<SkateManager>();
 
-            Log.LogInfo("CW Skate " + CWSkate.SkatePlugin.Version + " loaded. Press " + ToggleKey.Value + " to ride, " + MenuKey.Value + " for settings.");
+            Log.LogInfo("CW Skate " + Version + " loaded. Press " + ToggleKey.Value + " to ride, " + MenuKey.Value + " for settings.");
         }
     }
 }
