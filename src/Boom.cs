@@ -124,8 +124,7 @@ namespace CWSkate
             foreach (Pickup pk in ph.m_pickup)
             {
                 if (pk == null || pk.itemInstance == null) continue;
-                float pw;
-                if (!IsExplosive(pk.itemInstance.item, out pw)) continue;
+                if (!IsExplosive(pk.itemInstance.item, out _)) continue;
                 float d = Vector3.Distance(pk.itemInstance.transform.position, at);
                 // Pickups under 0.3 apart (the one exploding itself) or beyond 0.8 r are skipped.
                 // Delay grows with distance: for example, d = 4 gives 0.39 s.

@@ -91,10 +91,10 @@ namespace CWSkate
         // Offset from the grip point toward where the hand currently is, scaled by `blend` and clamped.
         public static Vector3 MeetOffset(PlayerRagdoll rag, BodypartType hand, Vector3 grabPointWorld, float blend)
         {
-            Bodypart other = rag.GetBodypart(hand);
-            if (other == null) return Vector3.zero;
+            Bodypart handPart = rag.GetBodypart(hand);
+            if (handPart == null) return Vector3.zero;
             // E.g. a hand 0.5 m away gives 0.3 m at blend 1; at 1 m, 0.6 m is clamped to 0.45.
-            return Vector3.ClampMagnitude((other.transform.position - grabPointWorld) * (0.6f * blend), 0.45f);
+            return Vector3.ClampMagnitude((handPart.transform.position - grabPointWorld) * (0.6f * blend), 0.45f);
         }
 
         public static Vector3 BodyAnchor(PlayerRagdoll rag, Grab g, Vector3 hipPos, Vector3 nose)
@@ -167,16 +167,16 @@ namespace CWSkate
         public static void ApplyIK(PlayerRagdoll rag, Grab g, bool goofy, Transform deck, float blend)
         {
             if (rag == null || deck == null || g == Grab.None || blend <= 0.01f || rag.player == null) return;
-            Bodypart hipBp0 = rag.GetBodypart(BodypartType.Hip);
-            Transform aming = rag.player.refs.animatorTransform; if (aming == null) return;
-            if (hipBp0 == null || hipBp0.animationTarget == null) return;
+            Bodypart hipBp = rag.GetBodypart(BodypartType.Hip);
+            Transform animRoot = rag.player.refs.animatorTransform; if (animRoot == null) return;
+            if (hipBp == null || hipBp.animationTarget == null) return;
             // Caps the memo so entries for destroyed bones cannot pile up; after a clear, each
             // bone is seeded again from its current rotation.
             if (memo.Count > 400) memo.Clear();
 
-            Vector3 fwd = aming.forward, up = aming.up, right = aming.right;
-            Vector3 physHip = hipBp0.transform.position;
-            Vector3 animHip = hipBp0.animationTarget.transform.position;
+            Vector3 fwd = animRoot.forward, up = animRoot.up, right = animRoot.right;
+            Vector3 physHip = hipBp.transform.position;
+            Vector3 animHip = hipBp.animationTarget.transform.position;
             // physics-space points into animation space, so the chain is solved where the animation samples it
             Vector3 ToAnim(Vector3 world) => animHip + (world - physHip);
 
@@ -203,9 +203,9 @@ namespace CWSkate
             }
 
             // Regular stance puts the left leg in front.
-            bool le = !goofy;
-            Transform frontHip = le ? hipL : hipR, frontKnee = le ? kneeL : kneeR, frontFoot = le ? footL : footR;
-            Transform backHip = le ? hipR : hipL, backKnee = le ? kneeR : kneeL, backFoot = le ? footR : footL;
+            bool leftFront = !goofy;
+            Transform frontHip = leftFront ? hipL : hipR, frontKnee = leftFront ? kneeL : kneeR, frontFoot = leftFront ? footL : footR;
+            Transform backHip = leftFront ? hipR : hipL, backKnee = leftFront ? kneeR : kneeL, backFoot = leftFront ? footR : footL;
 
             float crouch = 0.3f;
             // Knee pole points forward and slightly up, so knees bend toward the nose.
@@ -244,11 +244,11 @@ namespace CWSkate
         public static void ApplyReach(PlayerRagdoll rag, BodypartType hand, Vector3 worldPoint, float blend)
         {
             if (rag == null || blend <= 0.01f || rag.player == null) return;
-            Bodypart hipBp0 = rag.GetBodypart(BodypartType.Hip);
-            Transform aming = rag.player.refs.animatorTransform;
-            if (hipBp0 == null || hipBp0.animationTarget == null || aming == null) return;
+            Bodypart hipBp = rag.GetBodypart(BodypartType.Hip);
+            Transform animRoot = rag.player.refs.animatorTransform;
+            if (hipBp == null || hipBp.animationTarget == null || animRoot == null) return;
             if (memo.Count > 400) memo.Clear();
-            Vector3 target = hipBp0.animationTarget.transform.position + (worldPoint - hipBp0.transform.position);
+            Vector3 target = hipBp.animationTarget.transform.position + (worldPoint - hipBp.transform.position);
             bool left = hand == BodypartType.Hand_L;
             Transform arm = Anim(rag, left ? BodypartType.Arm_L : BodypartType.Arm_R);
             Transform elbow = Anim(rag, left ? BodypartType.Elbow_L : BodypartType.Elbow_R);
@@ -257,7 +257,7 @@ namespace CWSkate
             Restore(arm); Restore(elbow);
             // Same 5 cm short-of-target aim as Arm.
             Vector3 reach = target + (arm.position - target).normalized * 0.05f;
-            Solve(arm, elbow, hnd, reach, (left ? -aming.right : aming.right) * 0.6f - aming.up * 0.4f, blend);
+            Solve(arm, elbow, hnd, reach, (left ? -animRoot.right : animRoot.right) * 0.6f - animRoot.up * 0.4f, blend);
             Remember(arm); Remember(elbow);
         }
 
@@ -267,11 +267,11 @@ namespace CWSkate
             if (rag == null || front == null || front.refs.ragdoll == null || blend <= 0.01f) return;
             var other = front.refs.ragdoll;
             var hip = other.GetBodypart(BodypartType.Hip);
-            var chest = other.GetBodypart(BodypartType.Head);
+            var head = other.GetBodypart(BodypartType.Head);
             if (hip == null) return;
             // Fallback base: 0.15 m above the other skater's head part, or 0.55 m above the hip;
             // missing shoulders sit 0.18 m to either side of it.
-            Vector3 refBase = chest != null ? chest.transform.position + Vector3.up * 0.15f : hip.transform.position + Vector3.up * 0.55f;
+            Vector3 refBase = head != null ? head.transform.position + Vector3.up * 0.15f : hip.transform.position + Vector3.up * 0.55f;
             var holdL = other.GetBodypart(BodypartType.Shoulder_L);
             var holdR = other.GetBodypart(BodypartType.Shoulder_R);
             Vector3 atL = holdL != null ? holdL.transform.position : refBase - myRight * 0.18f;
@@ -324,12 +324,12 @@ namespace CWSkate
         public static void ApplyFeetOnDeck(PlayerRagdoll rag, bool goofy, Transform deck, float blend, float kick = -1f)
         {
             if (rag == null || deck == null || blend <= 0.01f || rag.player == null) return;
-            Bodypart hipBp0 = rag.GetBodypart(BodypartType.Hip);
-            Transform aming = rag.player.refs.animatorTransform;
-            if (hipBp0 == null || hipBp0.animationTarget == null || aming == null) return;
+            Bodypart hipBp = rag.GetBodypart(BodypartType.Hip);
+            Transform animRoot = rag.player.refs.animatorTransform;
+            if (hipBp == null || hipBp.animationTarget == null || animRoot == null) return;
             if (memo.Count > 400) memo.Clear();
 
-            Vector3 physHip = hipBp0.transform.position, animHip = hipBp0.animationTarget.transform.position;
+            Vector3 physHip = hipBp.transform.position, animHip = hipBp.animationTarget.transform.position;
             Vector3 ToAnim(Vector3 world) => animHip + (world - physHip);
 
             Transform hipL = Anim(rag, BodypartType.Hip_L), kneeL = Anim(rag, BodypartType.Knee_L), footL = Anim(rag, BodypartType.Foot_L),
@@ -338,16 +338,16 @@ namespace CWSkate
             Transform[] owned = new[] { hipL, kneeL, hipR, kneeR };
             foreach (var t in owned) Restore(t);
 
-            bool le = !goofy;
+            bool leftFront = !goofy;
             Vector3 zUp = deck.up * 0.075f;
-            Vector3 bent = aming.forward + aming.up * 0.3f;
-            Solve(le ? hipL : hipR, le ? kneeL : kneeR, le ? footL : footR,
+            Vector3 bent = animRoot.forward + animRoot.up * 0.3f;
+            Solve(leftFront ? hipL : hipR, leftFront ? kneeL : kneeR, leftFront ? footL : footR,
                 ToAnim(deck.TransformPoint(new Vector3(0f, 0.012f, 0.19f)) + zUp), bent, blend);
             // Only kick in [0, 1) moves the foot; 1 and negative values both leave it on the deck
             // slot.
-            Vector3 tail = kick >= 0f && kick < 1f ? KickFootSpot(deck, aming.forward, kick)
+            Vector3 tail = kick >= 0f && kick < 1f ? KickFootSpot(deck, animRoot.forward, kick)
                 : deck.TransformPoint(new Vector3(0f, 0.012f, -0.19f)) + zUp;
-            Solve(le ? hipR : hipL, le ? kneeR : kneeL, le ? footR : footL, ToAnim(tail), bent, blend);
+            Solve(leftFront ? hipR : hipL, leftFront ? kneeR : kneeL, leftFront ? footR : footL, ToAnim(tail), bent, blend);
 
             foreach (var t in owned) Remember(t);
         }
@@ -356,9 +356,9 @@ namespace CWSkate
         public static void ApplyTuck(PlayerRagdoll rag, float blend, bool back)
         {
             if (rag == null || blend <= 0.01f || rag.player == null) return;
-            Transform aming = rag.player.refs.animatorTransform; if (aming == null) return;
+            Transform animRoot = rag.player.refs.animatorTransform; if (animRoot == null) return;
             if (memo.Count > 400) memo.Clear();
-            Vector3 fwd = aming.forward, up = aming.up, right = aming.right;
+            Vector3 fwd = animRoot.forward, up = animRoot.up, right = animRoot.right;
             Transform head = Anim(rag, BodypartType.Head);
             Transform armL = Anim(rag, BodypartType.Arm_L), elbowL = Anim(rag, BodypartType.Elbow_L), handL = Anim(rag, BodypartType.Hand_L),
                 armR = Anim(rag, BodypartType.Arm_R), elbowR = Anim(rag, BodypartType.Elbow_R), handR = Anim(rag, BodypartType.Hand_R);
@@ -475,10 +475,10 @@ namespace CWSkate
             // Hand spring 260 scaled by blend, damping 24, capped at 700; the elbow gets a softer
             // 90, 14, capped at 300.
             Pull(rag.GetBodypart(hand), point, hipVel, 260f * blend, 24f, 700f);
-            Bodypart brace = rag.GetBodypart(hand == BodypartType.Hand_L ? BodypartType.Elbow_L : BodypartType.Elbow_R);
+            Bodypart elbow = rag.GetBodypart(hand == BodypartType.Hand_L ? BodypartType.Elbow_L : BodypartType.Elbow_R);
             Bodypart shoulder = rag.GetBodypart(hand == BodypartType.Hand_L ? BodypartType.Shoulder_L : BodypartType.Shoulder_R);
-            if (brace != null && shoulder != null)
-                Pull(brace, Vector3.Lerp(shoulder.transform.position, point, 0.5f), hipVel, 90f * blend, 14f, 300f);
+            if (elbow != null && shoulder != null)
+                Pull(elbow, Vector3.Lerp(shoulder.transform.position, point, 0.5f), hipVel, 90f * blend, 14f, 300f);
         }
 
         static void Pull(Bodypart bp, Vector3 target, Vector3 refVel, float k, float damp, float max)

@@ -283,8 +283,8 @@ internal static class NetSync
             if (e.Code == EvActivity) { if (d.Length >= 3 && d[0] is byte ak && d[1] is int ac && d[2] is string at && ak <= (int)SkateAct.Kaboom)
                     SkateActivity.Record(e.Sender, (SkateAct)ak, ac, at, d.Length > 3 && d[3] is float ap ? ap : 1f); return; }
             // Remote power is clamped to 0.3–3 before it drives effects.
-            if (e.Code == EvBoom) { if (d.Length >= 2 && d[0] is UnityEngine.Vector3 bp && d[1] is float bw) Boom.Effects(bp, UnityEngine.Mathf.Clamp(bw, 0.3f, 3f)); return; }
-            if (e.Code == EvSkin) { if (d.Length >= 2 && d[0] is byte[] gb && d[1] is byte[] gp) Skins.OnRemoteSkin(e.Sender, gb, gp); return; }
+            if (e.Code == EvBoom) { if (d.Length >= 2 && d[0] is UnityEngine.Vector3 boomPos && d[1] is float boomPower) Boom.Effects(boomPos, UnityEngine.Mathf.Clamp(boomPower, 0.3f, 3f)); return; }
+            if (e.Code == EvSkin) { if (d.Length >= 2 && d[0] is byte[] graphic && d[1] is byte[] grip) Skins.OnRemoteSkin(e.Sender, graphic, grip); return; }
             // Every code below this line must carry an int view ID first.
             if (d[0] is not int viewID) return;
             var view = PhotonView.Find(viewID);
@@ -306,24 +306,24 @@ internal static class NetSync
             // The byte must not exceed the last Flip value before it is cast.
             if (e.Code == EvFlip && d.Length >= 3 && d[1] is byte f && d[2] is byte c &&
                 f <= (int)Flip.HalfCab) rb.OnFlip((Flip)f, c);
-            else if (e.Code == EvBail && d.Length >= 2 && d[1] is bool dr) rb.OnBail(dr);
+            else if (e.Code == EvBail && d.Length >= 2 && d[1] is bool dropped) rb.OnBail(dropped);
             else if (e.Code == EvGrab && d.Length >= 2 && d[1] is byte g && g <= (int)Grab.Method) rb.OnGrab((Grab)g);
             else if (e.Code == EvThrow && d.Length >= 2 && d[1] is UnityEngine.Vector3 v) rb.OnThrow(v);
-            else if (e.Code == EvSnap && d.Length >= 5 && d[1] is UnityEngine.Vector3 snapPos && d[2] is UnityEngine.Quaternion sr && d[3] is UnityEngine.Vector3 sv && d[4] is float ss)
-                rb.OnSnap(snapPos, sr, sv, ss);
-            else if (e.Code == EvSkitch && d.Length >= 3 && d[1] is int sgt && d[2] is bool sgr)
+            else if (e.Code == EvSnap && d.Length >= 5 && d[1] is UnityEngine.Vector3 snapPos && d[2] is UnityEngine.Quaternion snapRot && d[3] is UnityEngine.Vector3 snapVel && d[4] is float snapScale)
+                rb.OnSnap(snapPos, snapRot, snapVel, snapScale);
+            else if (e.Code == EvSkitch && d.Length >= 3 && d[1] is int targetViewID && d[2] is bool rightHand)
             {
                 // The fourth element is optional; when it is missing or not a bool, train is
                 // false.
-                bool str = d.Length > 3 && d[3] is bool trn && trn;
-                rb.OnSkitch(sgt, sgr, str);
+                bool train = d.Length > 3 && d[3] is bool trainFlag && trainFlag;
+                rb.OnSkitch(targetViewID, rightHand, train);
             }
             else if (e.Code == EvGrindFx && d.Length >= 3 && d[1] is bool gOn && d[2] is bool gSlide) rb.OnGrindFx(gOn, gSlide);
             else if (e.Code == EvRocket && d.Length >= 2 && d[1] is bool rOn) rb.OnRocket(rOn);
-            else if (e.Code == EvHippie && d.Length >= 4 && d[1] is UnityEngine.Vector3 hp && d[2] is float hy && d[3] is float hs)
-                rb.OnHippie(hp, hy, hs);
-            else if (e.Code == EvSalto && d.Length >= 4 && d[1] is int da && d[2] is int dc && d[3] is float ds) rb.OnSalto(da, dc, ds);
-            else if (e.Code == EvPush && d.Length >= 2 && d[1] is float dPushDur) rb.OnPush(dPushDur);
+            else if (e.Code == EvHippie && d.Length >= 4 && d[1] is UnityEngine.Vector3 hippiePos && d[2] is float hippieYaw && d[3] is float hippieSpeed)
+                rb.OnHippie(hippiePos, hippieYaw, hippieSpeed);
+            else if (e.Code == EvSalto && d.Length >= 4 && d[1] is int saltoDir && d[2] is int saltoCount && d[3] is float saltoSpeed) rb.OnSalto(saltoDir, saltoCount, saltoSpeed);
+            else if (e.Code == EvPush && d.Length >= 2 && d[1] is float pushDuration) rb.OnPush(pushDuration);
         }
         catch (Exception ex) { SkatePlugin.Log.LogWarning("Bad skate event " + e.Code + ": " + ex.Message); }
     }

@@ -447,11 +447,11 @@ namespace CWSkate
             if (steer.sqrMagnitude > 1e-4f)
                 yaw = Mathf.MoveTowardsAngle(yaw, Mathf.Atan2(steer.x, steer.z) * Mathf.Rad2Deg, 540f * dt);
 
-            bool g = player.data.sinceGrounded < 0.1f;
-            onGround = g;
+            bool grounded = player.data.sinceGrounded < 0.1f;
+            onGround = grounded;
             Vector3 floorN = Vector3.up;
             Vector3 target;
-            if (g && Physics.Raycast(hip, Vector3.down, out var floor, 2.2f,
+            if (grounded && Physics.Raycast(hip, Vector3.down, out var floor, 2.2f,
                     HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainMap), QueryTriggerInteraction.Ignore))
             {
                 target = floor.point + floor.normal * (BoardVisual.WheelDrop * bs);
@@ -463,13 +463,13 @@ namespace CWSkate
             up = Vector3.Slerp(up, floorN, dt * 12f);
 
             Quaternion tilt = Quaternion.identity;
-            Vector3 grabWobble = Vector3.zero;
+            Vector3 flipLift = Vector3.zero;
             if (flip != Flip.None)
             {
                 flipProgress += dt / Tricks.FlipDuration(flip);
                 // Like saltos, a flip ends after flipCount cycles, or on touching ground once past
                 // 0.3 of a cycle.
-                if (flipProgress >= flipCount || (g && flipProgress > 0.3f))
+                if (flipProgress >= flipCount || (grounded && flipProgress > 0.3f))
                 {
                     flip = Flip.None;
                     flipProgress = 0f;
@@ -479,15 +479,15 @@ namespace CWSkate
                     tilt = Tricks.FlipRotation(flip, flipProgress);
                     // The lift rises and falls once over the whole trick, peaking at 0.16 m
                     // halfway through all flips.
-                    grabWobble.y = Mathf.Sin(Mathf.PI * Mathf.Clamp01(flipProgress / flipCount)) * 0.16f;
+                    flipLift.y = Mathf.Sin(Mathf.PI * Mathf.Clamp01(flipProgress / flipCount)) * 0.16f;
                 }
             }
 
             Vector3 forward = Vector3.ProjectOnPlane(SkateController.YawDir(yaw), up);
             if (forward.sqrMagnitude < 1e-4f) forward = SkateController.YawDir(yaw);
-            Quaternion board_rot = Quaternion.LookRotation(forward.normalized, up);
+            Quaternion boardRot = Quaternion.LookRotation(forward.normalized, up);
 
-            groundedFor = g ? groundedFor + dt : 0f;
+            groundedFor = grounded ? groundedFor + dt : 0f;
             // Ends a grab 0.3 s after landing. lastGrab below keeps the pose so grabBlend can fade
             // it out.
             if (groundedFor > 0.3f) grab = Grab.None;
@@ -500,7 +500,7 @@ namespace CWSkate
                 // makes 1.67 turns/s, so a double salto takes 1.2 s. It ends early once grounded
                 // past 0.3 turns.
                 saltoProgress += dt * saltoSpeed / 360f;
-                if (saltoProgress >= saltoCount || (g && saltoProgress > 0.3f))
+                if (saltoProgress >= saltoCount || (grounded && saltoProgress > 0.3f))
                 {
                     saltoDir = 0;
                     saltoProgress = 0f;
@@ -514,37 +514,37 @@ namespace CWSkate
             if (grabBlend > 0f)
             {
                 tilt = Quaternion.Slerp(Quaternion.identity, Tricks.GrabRotation(lastGrab), grabBlend) * tilt;
-                Vector3 anchorBlend = GrabPose.IsBody(lastGrab)
+                Vector3 anchor = GrabPose.IsBody(lastGrab)
                     ? GrabPose.BodyAnchor(ragdoll, lastGrab, hip, SkateController.YawDir(yaw))
                     : hip - Vector3.up * (hipToBoard * 0.66f);
-                target = Vector3.Lerp(target, anchorBlend, grabBlend);
+                target = Vector3.Lerp(target, anchor, grabBlend);
                 target += GrabPose.MeetOffset(
                     ragdoll,
                     grabHand,
-                    target + board_rot * (grabWobble + tilt * grabLocal),
+                    target + boardRot * (flipLift + tilt * grabLocal),
                     grabBlend);
             }
 
             Quaternion spin = SaltoRotation();
             saltoWeld = Mathf.MoveTowards(saltoWeld, saltoDir != 0 ? 1f : 0f, dt * 6f);
-            tuckBlend = Mathf.MoveTowards(tuckBlend, saltoDir != 0 && !g ? 1f : 0f, dt * 8f);
+            tuckBlend = Mathf.MoveTowards(tuckBlend, saltoDir != 0 && !grounded ? 1f : 0f, dt * 8f);
             if (saltoWeld > 0f && SaltoAssist.WeldBoard(ragdoll, false, spin * SkateController.YawDir(yaw),
                     feetOffset, out var weldPos, out var weldRot))
             {
                 target = Vector3.Lerp(target, weldPos, saltoWeld);
-                board_rot = Quaternion.Slerp(board_rot, weldRot, saltoWeld);
+                boardRot = Quaternion.Slerp(boardRot, weldRot, saltoWeld);
             }
 
-            board.Place(target, board_rot, tilt, grabWobble);
+            board.Place(target, boardRot, tilt, flipLift);
 
             supermanBlend = Mathf.MoveTowards(supermanBlend,
-                grab == Grab.Superman && !g ? 1f : 0f, dt * 6f);
+                grab == Grab.Superman && !grounded ? 1f : 0f, dt * 6f);
 
             if (player.data.fallTime <= 0f)
             {
                 trainBlend = Mathf.MoveTowards(trainBlend,
                     skitchTrain && skitchTo != null ? 1f : 0f, dt * 6f);
-                Vector3 want = g ? Vector3.SlerpUnclamped(Vector3.up, up, SkatePlugin.BodySlopeLean.Value) : Vector3.up;
+                Vector3 want = grounded ? Vector3.SlerpUnclamped(Vector3.up, up, SkatePlugin.BodySlopeLean.Value) : Vector3.up;
                 // Limits the body lean on slopes to 45° from vertical.
                 if (Vector3.Angle(Vector3.up, want) > 45f)
                     want = Vector3.RotateTowards(Vector3.up, want, 45f * Mathf.Deg2Rad, 0f);

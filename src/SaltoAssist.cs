@@ -77,14 +77,14 @@ internal static class SaltoAssist
         rot = Quaternion.identity;
         Bodypart fL = rag.GetBodypart(BodypartType.Foot_L);
         Bodypart fR = rag.GetBodypart(BodypartType.Foot_R);
-        Bodypart chest = rag.GetBodypart(BodypartType.Hip);
+        Bodypart hip = rag.GetBodypart(BodypartType.Hip);
         // On false, pos and rot stay at zero and identity.
-        if (fL == null || fR == null || chest == null) return false;
+        if (fL == null || fR == null || hip == null) return false;
 
         Vector3 front = (goofy ? fR : fL).transform.position;
         Vector3 back = (goofy ? fL : fR).transform.position;
         Vector3 center = (front + back) * 0.5f;
-        Vector3 normal = chest.transform.position - center;
+        Vector3 normal = hip.transform.position - center;
         // The foot midpoint must be at least 0.1 m from the hip part to define an up direction.
         if (normal.sqrMagnitude < 0.01f) return false;
         normal.Normalize();
