@@ -23,12 +23,12 @@ namespace CWSkate
 
                 // The half keeps whatever skin the board had when it snapped.
                 var grip = (skin != null && skin.Grip) ? skin.Grip : SkateArt.Grip;
-                var graph = (skin != null && skin.Graphic) ? skin.Graphic : SkateArt.Graphic;
+                var graphic = (skin != null && skin.Graphic) ? skin.Graphic : SkateArt.Graphic;
 
                 // Deck half + grip + graphic
                 Part(go.transform, new Vector3(0, 0.008f, 0), new Vector3(0.21f, 0.004f, 0.39f), Quaternion.identity, grip);
                 Part(go.transform, new Vector3(0, -0.001f, 0), new Vector3(0.21f, 0.014f, 0.39f), Quaternion.identity, SkateArt.Wood);
-                Part(go.transform, new Vector3(0, -0.009f, 0), new Vector3(0.205f, 0.003f, 0.385f), Quaternion.identity, graph);
+                Part(go.transform, new Vector3(0, -0.009f, 0), new Vector3(0.205f, 0.003f, 0.385f), Quaternion.identity, graphic);
                 // Splinters at the break
                 for (int k = 0; k < 3; k++)
                 {

@@ -19,14 +19,14 @@ internal static class SaltoAssist
         Vector3 pivot = pel.rig.position;
         Vector3 pelVel = pel.rig.linearVelocity;
 
-        /// угол, на который тело отстаёт от target вокруг right
+        // угол, на который тело отстаёт от target вокруг right
         float lag = 0f;
         Bodypart head = rag.GetBodypart(BodypartType.Head);
         // With a positive spin rate the lag comes from the hip-to-head direction. With a zero or
         // negative rate, or no head, it comes from the hip's animation target.
         if (degPerSec > 0f && head != null && head.rig != null)
         {
-            /// во время вращения сравниваем направление таз -> голова с "верхом" цели
+            // во время вращения сравниваем направление таз -> голова с "верхом" цели
             Vector3 up = Vector3.ProjectOnPlane(head.rig.position - pivot, right);
             Vector3 want = Vector3.ProjectOnPlane(target * Vector3.up, right);
             // A near-zero projection means the direction lies along the axis, where SignedAngle
@@ -61,7 +61,7 @@ internal static class SaltoAssist
             // rigid-rotation velocity about it.
             if (r != pel.rig)
                 r.linearVelocity = Vector3.Lerp(r.linearVelocity, pelVel + Vector3.Cross(omega, r.position - pivot), 0.6f);
-            /// lerp - только чтобы склеить исходную угловую скорость с рывком без щелчка
+            // lerp - только чтобы склеить исходную угловую скорость с рывком без щелчка
             r.angularVelocity = Vector3.Lerp(r.angularVelocity, omega, 0.6f);
         }
     }

@@ -122,10 +122,10 @@ namespace CWSkate
             // The held-camera check applies only to the local player.
             if (p.IsLocal && p.data.currentItem != null && p.data.currentItem.GetComponent<VideoCamera>() != null)
                 b *= 1.5f;
-            long self = p.IsLocal ? Progress.Aura : NetSync.GetAura(p);
+            long aura = p.IsLocal ? Progress.Aura : NetSync.GetAura(p);
             // Rank index 0 or 1 adds nothing, and each rank above that adds 5%. A monster at 4
             // units with two riders while filming gives 2 × 1.4 × 1.5 = 4.2 before aura.
-            if (self > 0) b *= 1f + 0.05f * Mathf.Max(0, Aura.RankIndex(self) - 1);
+            if (aura > 0) b *= 1f + 0.05f * Mathf.Max(0, Aura.RankIndex(aura) - 1);
             return b;
         }
 
@@ -144,7 +144,7 @@ namespace CWSkate
         public override Comment GenerateComment()
         {
             // Combo shows its count with a floor of x1. Other kinds show the trick name.
-            string detail = kind == SkateAct.Combo ? "x" + Mathf.Max(1, (int)combo) : trick;
+            string detail = kind == SkateAct.Combo ? "x" + Mathf.Max(1, combo) : trick;
             // The text is Prefix, section, a random number from 0 to 9999 and the detail, joined
             // by "|". Recorded trick names have "|" stripped, so the detail adds no extra
             // separator.

@@ -290,7 +290,6 @@ namespace CWSkate
         private static readonly Quaternion HeldRotation = Quaternion.LookRotation(Vector3.up, Vector3.forward);
 
         private const float SwingDuration = 0.50f;
-        private const float StrikeAt = 0.50f;   
         private float swingTime = -1f;     
         private bool struck;
         private static float nextSwing;
@@ -335,7 +334,7 @@ namespace CWSkate
 
         public void SwingPose(out Vector3 pos, out Vector3 euler)
         {
-            float p = Mathf.Clamp01(swingTime / StrikeAt);
+            float p = Mathf.Clamp01(swingTime / SwingDuration);
             if (p < 0.32f)
             {
                 float t = Smooth(p / 0.32f);
@@ -371,12 +370,12 @@ namespace CWSkate
             if (swingTime >= 0f)
             {
                 swingTime += Time.deltaTime;
-                if (isHeldByMe && !struck && swingTime >= StrikeAt * 0.5f)
+                if (isHeldByMe && !struck && swingTime >= SwingDuration * 0.5f)
                 {
                     struck = true;
                     Melee.Strike(Player.localPlayer);     
                 }
-                if (swingTime >= StrikeAt) swingTime = -1f;
+                if (swingTime >= SwingDuration) swingTime = -1f;
             }
 
             if (!isHeldByMe || !SkatePlugin.SwingEnabled.Value) return;

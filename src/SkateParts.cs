@@ -227,20 +227,17 @@ namespace CWSkate
         {
             var def = DefOf(flag);
             if (p == null || def == null) return;
-            int s;
-            PlayerInventory inv;
-            if (!SkateItem.FindSlot(p, out s) || !p.TryGetInventory(out inv))
+            if (!SkateItem.FindSlot(p, out int slot) || !p.TryGetInventory(out PlayerInventory inv))
             {
                 SkateHUD.Popup(Lang.T("НУЖНА ДОСКА В ИНВЕНТАРЕ", "YOU NEED A BOARD IN YOUR INVENTORY"),
                     new Color(1f, 0.7f, 0.5f), 2f, small: true);
                 return;
             }
-            var data = inv.slots[s].ItemInSlot.data;
+            var data = inv.slots[slot].ItemInSlot.data;
             int flags = BoardUpgrades.Of(data);
             int sel = p.data.selectedItemSlot;
             // Only from the slot that is actually held, and only when the held item is this part.
             if (sel < 0 || sel >= inv.slots.Length || DefOf(inv.slots[sel].ItemInSlot.item) != def) return;
-            ItemDescriptor removed = default;
             if (def.Kind == PartKind.Fuel)
             {
                 // Fuel needs the rocket bit (8).
@@ -259,7 +256,7 @@ namespace CWSkate
                 }
                 // The item is taken first and the tank filled only if that succeeds. A failed
                 // removal changes nothing.
-                if (!inv.TryRemoveItemFromSlot(sel, out removed)) return;
+                if (!inv.TryRemoveItemFromSlot(sel, out _)) return;
                 BoardUpgrades.SetFuel(data, BoardUpgrades.FullTank);
                 SkateSounds.PlayUi(SkateSounds.Whoosh, 0.6f);
                 SkateHUD.Popup(Lang.T("РАКЕТА ЗАПРАВЛЕНА", "ROCKET REFUELED"), def.Color, 2f);
@@ -273,7 +270,7 @@ namespace CWSkate
                 return;
             }
             // As with fuel, the part must leave the slot before the mask is written.
-            if (!inv.TryRemoveItemFromSlot(sel, out removed)) return;
+            if (!inv.TryRemoveItemFromSlot(sel, out _)) return;
 
             // Both wheel bits are cleared, so at most one wheel set is ever on the board. The old
             // set is the bit that was there. If both bits were set, old would be 3, DefOf(3) would

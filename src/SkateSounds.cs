@@ -65,7 +65,7 @@ internal static class SkateSounds
     {
         // This is a one-second loop.
         const int n = Rate;
-        /// хвост n..n+Xf
+        // хвост n..n+Xf
         const int Xf = 3000;
         float[] raw = new float[n + Xf];
         var rnd = new System.Random(33);
@@ -111,7 +111,7 @@ internal static class SkateSounds
         // This two-second loop holds a whole number of the 0.5 s tick periods, so the ticks also
         // line up across the seam.
         const int n = Rate * 2;
-        /// хвост для склейки петли
+        // хвост для склейки петли
         const int Xf = 4000;
         float[] raw = new float[n + Xf];
         var rnd = new System.Random(7);
@@ -122,7 +122,7 @@ internal static class SkateSounds
             lp1 += (noise - lp1) * 0.09f;
             lp2 += (lp1 - lp2) * 0.09f;
             hp += (noise - hp) * 0.5f;
-            float t = (float)i / Rate % 0.5f;            /// ~2 шва в секунду
+            float t = (float)i / Rate % 0.5f;            // ~2 шва в секунду
             // The tick fills the first 12 ms of each half-second, about 529 samples, and fades out
             // linearly.
             float tick = t < 0.012f ? (float)(rnd.NextDouble() * 2 - 1) * (1f - t / 0.012f) * 0.35f : 0f;
@@ -182,7 +182,7 @@ internal static class SkateSounds
     /// <summary>Награда: восходящее арпеджио.</summary>
     private static AudioClip MakeChime()
     {
-        /// E5 G#5 B5 E6 - мажорное трезвучие с октавой
+        // E5 G#5 B5 E6 - мажорное трезвучие с октавой
         float[] notes = { 659.25f, 830.6f, 987.8f, 1318.5f };
         const int n = Rate * 9 / 10;
         var d = new float[n];
@@ -248,7 +248,7 @@ internal static class SkateSounds
     private static AudioClip MakeRocket()
     {
         const int n = Rate * 2;
-        /// хвост для склейки петли
+        // хвост для склейки петли
         const int Xf = 4000;
         float[] raw = new float[n + Xf];
         var rnd = new System.Random(77);
@@ -333,8 +333,8 @@ internal static class SkateSounds
             float t = (float)i / Rate;
             float noise = (float)(rnd.NextDouble() * 2 - 1);
             smooth += (noise - smooth) * 0.7f;
-            float grit = smooth * Mathf.Exp(-t * 30f) * 1.4f;                         /// сам хлопок
-            float body = Mathf.Sin(2f * Mathf.PI * (110f - 40f * t) * t) * Mathf.Exp(-t * 9f);  /// короткий низкий дребезг
+            float grit = smooth * Mathf.Exp(-t * 30f) * 1.4f;                         // сам хлопок
+            float body = Mathf.Sin(2f * Mathf.PI * (110f - 40f * t) * t) * Mathf.Exp(-t * 9f);  // короткий низкий дребезг
             // The spark chance is 24% per sample at the start and decays as exp(-4t).
             float spark = (rnd.NextDouble() < 0.004 * Mathf.Exp(-t * 4f) * 60.0 ? noise : 0f) * Mathf.Exp(-t * 5f);
             d[i] = Mathf.Clamp(grit + body * 0.8f + spark * 0.6f, -1f, 1f);
@@ -355,7 +355,7 @@ internal static class SkateSounds
             float t = (float)i / Rate;
             float f = 2600f + 700f * Mathf.Sin(t * 70f) + 300f * Mathf.Sin(t * 23f);
             ph += 2 * Mathf.PI * f / Rate;
-            /// нарастание до середины, потом спад
+            // нарастание до середины, потом спад
             float env = Mathf.Sin(Mathf.PI * Mathf.Clamp01(t / 0.22f));
             d[i] = (Mathf.Sin(ph) * 0.6f + Mathf.Sin(ph * 2.01f) * 0.2f) * env * env * 0.5f;
         }
@@ -373,14 +373,14 @@ internal static class SkateSounds
         for (int i = 0; i < n; i++)
         {
             float t = (float)i / Rate;
-            /// Частота щелчков проходит дугу вверх-вниз по всей длине звука.
+            // Частота щелчков проходит дугу вверх-вниз по всей длине звука.
             float f = Mathf.Lerp(90f, 160f, Mathf.Sin(t / 0.55f * Mathf.PI));
             // ph counts cycles, and each wrap emits one click, so there are 90..160 clicks per
             // second.
             ph += f / Rate;
             float crackle = 0f;
-            if (ph >= 1f) { ph -= 1f; crackle = 1f; }          /// шероховатый щелчок низкого тона
-            /// Сглаженный сам щелчок: ступеньки из одного сэмпла дают щелчки по краям ступенек.
+            if (ph >= 1f) { ph -= 1f; crackle = 1f; }          // шероховатый щелчок низкого тона
+            // Сглаженный сам щелчок: ступеньки из одного сэмпла дают щелчки по краям ступенек.
             noise += (crackle * (float)(0.6 + rnd.NextDouble() * 0.8) - noise) * 0.25f;
             // A 420 Hz ring-modulated copy of the pulse, plus the pulse itself.
             float mix = Mathf.Sin(2 * Mathf.PI * 420f * t) * noise * 3f + noise * 2f;

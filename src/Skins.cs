@@ -265,20 +265,20 @@ Les joueurs qui ont le mod voient ton skin, même s'ils n'ont pas le fichier.
             sendGraphic = sendGrip = new byte[0];
             try
             {
-                string gFile = FindFile(name);
+                string graphicFile = FindFile(name);
                 string gripFile = FindFile(name + "_grip");
                 // A missing graphic swaps in the whole default pair, even when name_grip exists.
                 // If default is missing too, Graphic stays null.
-                if (gFile == null && name != "default")
+                if (graphicFile == null && name != "default")
                 {
                     SkatePlugin.Log.LogWarning($"Skin '{name}' not found in {Folder}");
-                    gFile = FindFile("default");
+                    graphicFile = FindFile("default");
                     gripFile = FindFile("default_grip");
                 }
 
-                if (gFile != null)
+                if (graphicFile != null)
                 {
-                    var g = LoadTex(File.ReadAllBytes(gFile));
+                    var g = LoadTex(File.ReadAllBytes(graphicFile));
                     if (g != null)
                     {
                         local.Graphic = MakeMat(local, g, 0.35f);

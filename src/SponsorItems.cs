@@ -40,13 +40,13 @@ internal static class SponsorItems
     {
         // The pro set is registered first. If its item is missing, the policy is not registered
         // either.
-        SkateItem.EnsureProRegistered(db);                            /// спонсорские идут частью набора
+        SkateItem.EnsureProRegistered(db);                            // спонсорские идут частью набора
         if (db == null || SkateItem.ProItem == null) return;
 
         // Looking up by persistentID before creating keeps a single entry.
         if (Policy == null)
         {
-            /// запись базы сама по себе жива между перезаходами: берём её, не дублируем
+            // запись базы сама по себе жива между перезаходами: берём её, не дублируем
             foreach (Item it in db.Objects)
                 if (it != null && it.persistentID == PolicyId) { Policy = it; break; }
         }
@@ -82,7 +82,7 @@ internal static class SponsorItems
         it.holdPos = new Vector3(0.3f, -0.3f, 0.5f);
         it.holdRotation = Vector3.zero;
         it.persistentID = PolicyId;
-        it.purchasable = false;                        /// в магазине не продаётся
+        it.purchasable = false;                        // в магазине не продаётся
         it.Category = (ShopItemCategory)7;
         it.price = 0;
         it.quantity = 0;
@@ -104,33 +104,33 @@ internal static class SponsorItems
         var go = new GameObject("InsurancePolicy");
         go.transform.SetParent(templateHolder.transform, false);
 
-        Transform model = new GameObject("Model").transform;   /// модель предмета
+        Transform model = new GameObject("Model").transform;   // модель предмета
         model.SetParent(go.transform, false);
-        /// тонкий бумажный лист: куб без коллайдера с бумажным материалом
+        // тонкий бумажный лист: куб без коллайдера с бумажным материалом
         var sheet = GameObject.CreatePrimitive(PrimitiveType.Cube);
         var col = sheet.GetComponent<Collider>();
         // DestroyImmediate removes the cube's collider at once rather than at frame end, so the
         // template never carries two colliders.
         if (col) UnityEngine.Object.DestroyImmediate(col);
         sheet.transform.SetParent(model, false);
-        sheet.transform.localScale = new Vector3(0.42f, 0.003f, 0.594f);   /// A2: 42 x 59.4 см при толщине 0.3 см
+        sheet.transform.localScale = new Vector3(0.42f, 0.003f, 0.594f);   // A2: 42 x 59.4 см при толщине 0.3 см
         sheet.GetComponent<Renderer>().sharedMaterial = SkateArt.Paper;
 
-        /// выключенный BoxCollider на корне вместо коллайдера листа
-        var col2 = go.AddComponent<BoxCollider>();
-        col2.size = new Vector3(0.44f, 0.012f, 0.62f);
-        col2.center = new Vector3(0f, 0.005f, 0f);
-        col2.enabled = false;
+        // выключенный BoxCollider на корне вместо коллайдера листа
+        var box = go.AddComponent<BoxCollider>();
+        box.size = new Vector3(0.44f, 0.012f, 0.62f);
+        box.center = new Vector3(0f, 0.005f, 0f);
+        box.enabled = false;
 
         var beh = go.AddComponent<SkatePartBehaviour>();
         beh.flag = 0;
-        beh.SetPoses(new Vector3(0f, 0.24f, 0.07f), Quaternion.Euler(-90f, 0f, 0f),   /// в руке - боком, мелко; на земле - плашмя
+        beh.SetPoses(new Vector3(0f, 0.24f, 0.07f), Quaternion.Euler(-90f, 0f, 0f),   // в руке - боком, мелко; на земле - плашмя
                      new Vector3(0f, 0.003f, 0f), Quaternion.identity);
         // The model starts in the ground pose.
         model.localPosition = beh.groundPos;
         model.localRotation = beh.groundRot;
 
-        /// точка хвата с маркером
+        // точка хвата с маркером
         var grab = new GameObject("HandGizmo");
         grab.transform.SetParent(go.transform, false);
         grab.AddComponent<HandGizmo>();
@@ -157,11 +157,10 @@ internal static class SponsorItems
 
         // Deselect before removal, so the selected index does not point at the emptied slot.
         if (p.data.selectedItemSlot == slot) p.data.selectedItemSlot = -1;
-        ItemDescriptor removed = default;
         // If removal fails, nothing is spent and the death proceeds.
-        if (!inv.TryRemoveItemFromSlot(slot, out removed)) return false;
+        if (!inv.TryRemoveItemFromSlot(slot, out _)) return false;
 
-        /// здоровье не ниже HealthAfterSave
+        // здоровье не ниже HealthAfterSave
         p.data.health = Mathf.Max(p.data.health, HealthAfterSave);
         // A second payout restarts the 15 s window.
         invulnerableUntil = Time.time + InvulnerableTime;
@@ -174,7 +173,7 @@ internal static class SponsorItems
         SkateSounds.PlayUi(SkateSounds.Chime, 1f);
         PlayTotemFx(p);
 
-        if (p.refs.view != null) NetSync.SendTotem(p);        /// у остальных игроков страховка срабатывает без Die - шлём факт явно
+        if (p.refs.view != null) NetSync.SendTotem(p);        // у остальных игроков страховка срабатывает без Die - шлём факт явно
         Progress.AddStat("insured", 1);
 
         SkateActivity.Local(SkateAct.Insured, 0);
@@ -217,7 +216,7 @@ internal static class SponsorItems
 
                 if (Invulnerable)
                 {
-                    /// в окне неуязвимости смерть отменяется
+                    // в окне неуязвимости смерть отменяется
                     __instance.data.health = Mathf.Max(__instance.data.health, 1f);
                     return false;
                 }
