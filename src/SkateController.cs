@@ -2212,7 +2212,6 @@ namespace CWSkate
             grabTime = 0f;
         }
 
-        // Lift the foot on the raised end of the deck, and its knee.
         private void FeetOnTiltedDeck(PlayerRagdoll rag, Vector3 hipVel)
         {
             // Lifts the foot over the raised end of the deck and its knee, by how much higher the
@@ -2430,9 +2429,8 @@ namespace CWSkate
             grindTime = 0f;
             railPoint = point;
             railDir = new Vector3(dir.x, 0f, dir.z).normalized;
-            // Keeps the speed you were coming in at along the rail.
-            speed = Mathf.Max(Vector3.Dot(new Vector3(airVel.x, 0f, airVel.z), railDir), 2.5f);
             // Speed keeps only the part along the rail, at least 2.5 m/s.
+            speed = Mathf.Max(Vector3.Dot(new Vector3(airVel.x, 0f, airVel.z), railDir), 2.5f);
             heading = Yaw(railDir);
             float offset = Mathf.DeltaAngle(Yaw(railDir), bodyYaw);
             float mag = Mathf.Abs(offset);
@@ -2999,12 +2997,11 @@ namespace CWSkate
             if (grabBlend > 0f)
             {
                 Grab held = grab != Grab.None ? grab : grabThisAir;
-                // Body grabs anchor to the body; the others sit under the hips.
+                // Body grabs anchor to the body; the others sit two thirds of hipToBoard under the
+                // hips.
                 Vector3 anchor = GrabPose.IsBody(held)
                     ? GrabPose.BodyAnchor(rag, held, hip, YawDir(bodyYaw))
                     : hip - Vector3.up * (hipToBoard * 0.66f);
-                // Body grabs anchor to the body; the others sit two thirds of hipToBoard under the
-                // hips.
                 pos = Vector3.Lerp(pos, anchor, grabBlend);
                 Vector3 at = pos + rot * (extra + tilt * grabLocal);
                 // The last offset brings the board to the grabbing hand.
@@ -3430,7 +3427,7 @@ namespace CWSkate
             if (bp == null || bp.rig == null || bp.rig.isKinematic) return;
             Vector3 err = target - bp.rig.position;
             // A foot more than 1 m off is let go rather than yanked back.
-            if (err.sqrMagnitude > 1.0f) return;   // too far gone: let it fall off
+            if (err.sqrMagnitude > 1.0f) return;
             Vector3 f = err * 320f - (bp.rig.linearVelocity - refVel) * 26f;
             bp.rig.AddForce(Vector3.ClampMagnitude(f, 700f), ForceMode.Acceleration);
         }
@@ -3890,7 +3887,6 @@ namespace CWSkate
             // Only one extra pop per air; saltoPopped is reset by ClearSalto on takeoff.
             if (!saltoPopped)
             {
-                // One extra pop per air, unless already falling fast.
                 saltoPopped = true;
                 float pop = SaltoPop + (dir < 0 ? 0.8f : 0f);
                 // No pop when already falling faster than 3 m/s. A backflip pops 0.8 m/s higher.
@@ -4202,10 +4198,9 @@ namespace CWSkate
                     Progress.MaxStat("skitch_ms", (long)(skitchTime * 1000f));
                 }
             }
-            // Letting go slings you on a little.
+            // Letting go slings 8% faster, capped at MaxSpeed.
             if (letGo)
                 speed = Mathf.Min(speed * 1.08f, SkatePlugin.MaxSpeed.Value);
-            // Letting go slings 8% faster, capped at MaxSpeed.
             StopSkitch();
         }
 
